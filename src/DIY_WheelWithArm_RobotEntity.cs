@@ -612,12 +612,12 @@ namespace CS.Rescue.Lib
         {
             foreach (VisualEntity v in Children)
             {
-                if (v.State.Name.Contains(COMPONENT_ENUM.ULTRA_SONIC_SENSOR.ToString())) _UltraSonic_1 = (CLR_IREntity)v;
+                if (v.State.Name.StartsWith(COMPONENT_ENUM.ULTRA_SONIC_SENSOR.ToString() + "--")) _UltraSonic_1 = (CLR_IREntity)v;
                 else if (v.State.Name.Contains(COMPONENT_ENUM.ULTRA_SONIC_SENSOR_1.ToString())) _UltraSonic_2 = (CLR_IREntity)v;
                 else if (v.State.Name.Contains(COMPONENT_ENUM.ULTRA_SONIC_SENSOR_2.ToString())) _UltraSonic_3 = (CLR_IREntity)v;
                 else if (v.State.Name.Contains(COMPONENT_ENUM.ULTRA_SONIC_SENSOR_3.ToString())) _UltraSonic_4 = (CLR_IREntity)v;
                 
-                else if (v.State.Name.Contains(COMPONENT_ENUM.LED_LIGHT.ToString())) _LED1 = (LED_Light)v;
+                else if (v.State.Name.StartsWith(COMPONENT_ENUM.LED_LIGHT.ToString() + "--")) _LED1 = (LED_Light)v;
                 else if (v.State.Name.Contains(COMPONENT_ENUM.LED_LIGHT_GREEN.ToString())) _LED2 = (LED_Light)v;
                 else if (v.State.Name.Contains(COMPONENT_ENUM.LED_LIGHT_RED.ToString())) _LED3 = (LED_Light)v;
                 else if (v.State.Name.Contains(COMPONENT_ENUM.LED_LIGHT_BLUE.ToString())) _LED4 = (LED_Light)v;
@@ -1247,7 +1247,7 @@ namespace CS.Rescue.Lib
                         B = h << 2;
                         if (bRGBColorSpace == false)
                         {
-                            RGB2HSI(R, G, B, ref H, ref S, ref L);
+                            RGB2HSI(B, G, R, ref H, ref S, ref L);
                             R = H; G = S; B = L;
                         }
                         ColorNo = colors.Count;

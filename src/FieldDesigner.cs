@@ -86,8 +86,8 @@ namespace CS.Rescue.Lib
         /// <summary>
         /// Spiral-style search for a free spot near pos. n = 0 tests pos itself. After that, each
         /// block of 25 steps is a 5 x 5 pattern scaled by level = n/25 + 1, with row and col
-        /// multipliers -1..3. Example: n = 26 gives level 2, row 0, col 1, so the offset is (-0.16,
-        /// 0). There is no iteration cap: it loops until a spot passes every test.
+        /// multipliers -2..2, centred on pos. Example: n = 26 gives level 2, row 0, col 1, so the
+        /// offset is (-0.32, -0.16). There is no iteration cap: it loops until a spot passes every test.
         /// </summary>
         private Vector3 FindNearestPoint(Vector4 pos, List<Vector3> oppoRob_pos, bool bInBasin)
         {
@@ -101,8 +101,8 @@ namespace CS.Rescue.Lib
                 int k = n % 25;
                 int row = k / 5;
                 int col = k % 5;
-                newx = pos.X + level * (row - 1) * gap;
-                newz = pos.Z + level * (col - 1) * gap;
+                newx = pos.X + level * (row - 2) * gap;
+                newz = pos.Z + level * (col - 2) * gap;
                 if (n == 0)
                 {
                     newx = pos.X;

@@ -52,11 +52,9 @@ namespace CS.Rescue.Lib
             PosList.Add(this._RedStartPos);
             foreach (VisualEntity item in _Obstacles)
             {
-                // Returns with every heading still allowed and speedRatio unchanged once this
-                // agent is met in the list, so nothing after it in the list, and no edge or zone
-                // test, is applied.
+                // Skips this agent itself, as SetMovingObjs does.
                 if (item.Equals(this))
-                    return;
+                    continue;
 
                 PosList.Add(item.Position);
             }
@@ -74,7 +72,7 @@ namespace CS.Rescue.Lib
 
                     // Keeps only headings where the distance to pos shrinks over 0.1 and 0.2 m
                     // ahead, meaning the step moves toward pos.
-                    if (!(dist3 > dist2 && dist2 > dist1))//向障礙物方向前進
+                    if (!(dist3 < dist2 && dist2 < dist1))//向障礙物方向前進
                         continue;
                     // Speed scales with the nearest approached point: at 0.3 m away the ratio is
                     // 0.6; from 0.5 m outward it is clamped back to 1 below.
@@ -125,9 +123,9 @@ namespace CS.Rescue.Lib
                             movDir[0] = false;
                         if (dx <= 0 && Math.Abs(dz) <= 2)
                             movDir[4] = false;
-                        if (dz >= 0 && Math.Abs(dz) <= 2)
+                        if (dz >= 0 && Math.Abs(dx) <= 2)
                             movDir[2] = false;
-                        if (dz <= 0 && Math.Abs(dz) <= 2)
+                        if (dz <= 0 && Math.Abs(dx) <= 2)
                             movDir[6] = false;
                         if (dx >= 0 && Math.Abs(dx - dz) <= 2)
                             movDir[1] = false;
@@ -135,7 +133,7 @@ namespace CS.Rescue.Lib
                             movDir[5] = false;
                         if (dz >= 0 && Math.Abs(dx + dz) <= 2)
                             movDir[3] = false;
-                        if (dz <= 0 && Math.Abs(dx - dz) <= 2)
+                        if (dz <= 0 && Math.Abs(dx + dz) <= 2)
                             movDir[7] = false;
                     }
                 }

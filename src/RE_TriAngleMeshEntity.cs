@@ -86,7 +86,7 @@ namespace CS.Rescue.Lib
             // Time tells the robots how long the object remains: the hide length when it is gone,
             // or the seconds left when it is shown.
             int time = HideSeconds;
-            if (cur_state == 1)
+            if (cur_state > 0)
                 time = ShowSeconds - cur_second;
 
             _RedBot.UpdateObjectInfo((int)pos.X, (int)pos.Z, cur_state > 0 ? 1 : 0, time);

@@ -423,7 +423,7 @@ namespace CS.Rescue.Lib
             // The teammate info goes into characters 9 and 10 in SetNumber form, before the
             // terminator is written.
             SetNumber(this.AI_TeammateInfo, ref cmd[9], ref cmd[10]);
-            cmd[10] = cmd[11] = '!';
+            cmd[11] = '!';
             cmd[12] = '>';
             ZigBeeCom.Send(_portPara, cmd);
         }

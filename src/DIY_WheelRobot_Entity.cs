@@ -14,9 +14,9 @@ using Microsoft.Dss.Core.Attributes;
 using Microsoft.Robotics.PhysicalModel;
 using xna = Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using ZALVETIA.Base.RobotDesign;
+using CS.Base.RobotDesign;
 
-namespace ZALVETIA.Rescue.Lib
+namespace CS.Rescue.Lib
 {
     /// <summary>
     /// Visual entity for a wheeled robot.
@@ -344,7 +344,7 @@ namespace ZALVETIA.Rescue.Lib
                 // Builds the chassis and physics entity first, because the wheels need this entity
                 // as parent and its PhysicsEngine before they can be initialized.
                 ProgrammaticallyBuildModel(device, physicsEngine);
-                if (DIY_Type == RobotType.TriBot)
+                if (DIY_Type == RobotType.DIY_WHEELED)
                 {
                     _leftWheel.Parent = this;
                     _leftWheel.Wheel.State.LocalPose.Orientation = new Quaternion(0f, 0f, 0f, 1.0f);
@@ -355,7 +355,7 @@ namespace ZALVETIA.Rescue.Lib
                     _rightWheel.Initialize(device, physicsEngine);
                 }
                 else
-                    if (DIY_Type == RobotType.OmniBot)
+                    if (DIY_Type == RobotType.DIY_OMNI)
                     {
                         _leftWheel.Parent = this;
                         _leftWheel.Wheel.State.LocalPose.Orientation = new Quaternion(0f, 0f, 0f, 1.0f);
@@ -481,7 +481,7 @@ namespace ZALVETIA.Rescue.Lib
      
             // Only TriBot and OmniBot are built. Any other RobotType adds no shapes and no wheels,
             // and Initialize then has no wheels to set up.
-            if (DIY_Type == RobotType.TriBot)
+            if (DIY_Type == RobotType.DIY_WHEELED)
             {
                 // A caster shape that was already deserialized is reused. A radius of zero or less
                 // is replaced with 0.05 before the shape is built.
@@ -510,7 +510,7 @@ namespace ZALVETIA.Rescue.Lib
                     ConstructWheels();
 
             }
-            if(DIY_Type == RobotType.OmniBot)
+            if(DIY_Type == RobotType.DIY_OMNI)
             {
                 // A null list is skipped in the loop, but the next line still reads element 0, so
                 // an OmniBot needs at least one chassis box.
@@ -546,7 +546,7 @@ namespace ZALVETIA.Rescue.Lib
 
         private void ConstructWheels()
         {
-            if (DIY_Type == RobotType.TriBot)
+            if (DIY_Type == RobotType.DIY_WHEELED)
             {
                 // left physical description
                 WheelShapeProperties wheelProperties = new WheelShapeProperties(
@@ -592,7 +592,7 @@ namespace ZALVETIA.Rescue.Lib
                 _rightWheel.MeshTranslation = new Vector3(0, wheelProperties.Radius - 0.030f, 0);
             }
             else
-                if (DIY_Type == RobotType.OmniBot)
+                if (DIY_Type == RobotType.DIY_OMNI)
                 {
                     // The longitudinal and lateral friction curves are shared by all four wheels.
                     // Longitudinal stiffness is ten times the lateral value.
@@ -829,15 +829,11 @@ namespace ZALVETIA.Rescue.Lib
                 this.Position = newPos;
             }
           
-            if (DIY_Type == RobotType.TriBot)
+            if (DIY_Type == RobotType.DIY_WHEELED)
                 UpdateTribot(update);
             else
-                if (DIY_Type == RobotType.OmniBot)
+                if (DIY_Type == RobotType.DIY_OMNI)
                 {
-                    // Each OmniBot frame overwrites any target set through SetSpeed with a fixed
-                    // command of pure rotation at 0.1, so the four-value SetSpeed overloads have
-                    // no lasting effect on this robot type.
-                    SetVelocity_Omni(0.0f, 0.0f, 0.1f);
                     UpdateOmnibot(update);
                 }
 
@@ -858,7 +854,7 @@ namespace ZALVETIA.Rescue.Lib
             {
                 _leftWheel.Effect = currentCamera.LensEffect;
                 _rightWheel.Effect = currentCamera.LensEffect;
-                if(DIY_Type == RobotType.OmniBot)
+                if(DIY_Type == RobotType.DIY_OMNI)
                 {
                     _frontWheel.Effect = currentCamera.LensEffect;
                     _backWheel.Effect = currentCamera.LensEffect;
@@ -874,7 +870,7 @@ namespace ZALVETIA.Rescue.Lib
             _leftWheel.Effect = savedEffect;
             _rightWheel.Effect = savedEffect;
 
-            if (DIY_Type == RobotType.OmniBot)
+            if (DIY_Type == RobotType.DIY_OMNI)
             {
                 _frontWheel.Render(renderMode, transforms, currentCamera);
                 _backWheel.Render(renderMode, transforms, currentCamera);
