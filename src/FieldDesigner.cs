@@ -921,10 +921,9 @@ namespace CS.Rescue.Lib
         {
             ////在Rescue_Directorty下新建一个SField.Obj物体文件
             if (File.Exists(Rescue_Directorty + "SField.bos")) File.Delete(Rescue_Directorty + "SField.bos");
-            if (File.Exists(Rescue_Directorty + "SField.obj")) File.Delete(Rescue_Directorty + "SField.obj");
+            if (File.Exists(Rescue_Directorty + "SField.Obj")) File.Delete(Rescue_Directorty + "SField.Obj");
             if (File.Exists(Rescue_Directorty + "SField.Obj.triangle.physics.2.7.bin")) File.Delete(Rescue_Directorty + "SField.Obj.triangle.physics.2.7.bin");
-            // Windows file names ignore case, so this is the same file as SField.obj deleted
-            // above. OpenOrCreate does not truncate, and the delete keeps an older, longer file
+            // OpenOrCreate does not truncate, and the delete above keeps an older, longer file
             // from leaving a tail.
             FileStream fs = new FileStream(Rescue_Directorty + "SField.Obj", FileMode.OpenOrCreate);
             TextWriter writer = new StreamWriter(fs);  //实例化一个StreamWriter
@@ -1012,7 +1011,7 @@ namespace CS.Rescue.Lib
             ////在Rescue_Directorty下新建一个SField.Obj物体文件
             string BOSName = "SField" + ID;
             if (File.Exists(Rescue_Directorty + BOSName + ".bos")) File.Delete(Rescue_Directorty + BOSName + ".bos");
-            if (File.Exists(Rescue_Directorty + BOSName + ".obj")) File.Delete(Rescue_Directorty + BOSName + ".obj");
+            if (File.Exists(Rescue_Directorty + BOSName + ".Obj")) File.Delete(Rescue_Directorty + BOSName + ".Obj");
             if (File.Exists(Rescue_Directorty + BOSName + ".Obj.triangle.physics.2.7.bin")) File.Delete(Rescue_Directorty + BOSName + ".Obj.triangle.physics.2.7.bin");
             FileStream fs = new FileStream(Rescue_Directorty + BOSName + ".Obj", FileMode.OpenOrCreate);
             TextWriter writer = new StreamWriter(fs);  //实例化一个StreamWriter
