@@ -77,7 +77,7 @@ namespace Example
 
             RE_TriAngleMeshEntity timed = new RE_TriAngleMeshEntity(new P.Vector3(0, FloorTop, 0), "SuperObject.obj", null);
             timed.SetRobots(red, blue);
-            timed.SetShowTime(3, 2);
+            timed.SetShowTime(3, 4);
             engine.Insert(timed);
 
             RE_Speaker speaker = new RE_Speaker();

@@ -361,26 +361,15 @@ namespace Microsoft.Robotics.Simulation.Engine
     /// <summary>
     /// Like TriangleMeshEnvironmentEntity, for a mesh simplified to a convex hull.
     /// </summary>
-    public class SimplifiedConvexMeshEnvironmentEntity : VisualEntity
+    public class SimplifiedConvexMeshEnvironmentEntity : TriangleMeshEnvironmentEntity
     {
-        public MeshEntityType MeshEntityType { get; set; }
-
         public SimplifiedConvexMeshEnvironmentEntity()
         {
         }
 
         public SimplifiedConvexMeshEnvironmentEntity(P.Vector3 initialPos, string meshResource, Shape physicsShape)
+            : base(initialPos, meshResource, physicsShape)
         {
-            State.Pose = new P.Pose(initialPos);
-            State.Assets.Mesh = meshResource;
-            if (physicsShape != null)
-                State.PhysicsPrimitives.Add(physicsShape);
-        }
-
-        public override void Initialize(GraphicsDevice device, PhysicsEngine physicsEngine)
-        {
-            base.Initialize(device, physicsEngine);
-            CreateAndInsertPhysicsEntity(physicsEngine);
         }
     }
 

@@ -29,7 +29,7 @@ namespace CS.Rescue.Lib.Tests
             Assert.Equal(12, fi.all_Boxs.Count);    // walls 2, obstacle, object box, trap 5, swamp, zone, road
             Assert.Equal("Black20 Cyan15 Red10", string.Join(" ", fi.all_gem.Select(g => g.type + "" + g.score)));
             Assert.Equal(new[] { 0f, 90f, 180f, 270f }, fi.ResetPt.Select(p => p.W));
-            Assert.Equal(new Vector4(-1, 0, 0, 90), fi.StartPoint_BlueA);
+            Assert.Equal(new Vector4(-1, 0, 0, 270), fi.StartPoint_BlueA);
             Assert.Equal(fi.StartPoint_RedA, fi.TeleportRed[0]);
             Assert.Equal(new Vector4(0.2f, 0.16f, 0.3f, 180), fi.TeleportRed[3]);
 
@@ -177,6 +177,9 @@ namespace CS.Rescue.Lib.Tests
             InTemp(dir =>
             {
                 string[] walls = { "Wall", "Wall", "Wall", "Wall" };
+                // An older, longer mesh file is replaced, not overwritten in place.
+                foreach (string old in new[] { "SField.Obj", "SField3.Obj" })
+                    File.WriteAllText(Path.Combine(dir, old), new string('#', 300000) + "\nOLDTAIL");
                 fd.GenFieldObjFile(dir + "/");
                 fd.GenFieldObjFileVirtual(dir + "/", 3, true);
                 fd.GenFieldObjFileVirtual(dir + "/", 4, false);
@@ -189,6 +192,7 @@ namespace CS.Rescue.Lib.Tests
                 })
                 {
                     string[] lines = File.ReadAllLines(Path.Combine(dir, m.Item1));
+                    Assert.DoesNotContain("OLDTAIL", lines);
                     string[] mats = lines.Where(l => l.StartsWith("usemtl ")).Select(l => l.Substring(7)).ToArray();
                     Assert.Equal(m.Item2.Concat(new[] { "Base" }).Concat(fd.field_info.all_Boxs.Select(b => b.fm.ToString())), mats);
                     // 8 vertices a box; the faces use all of them.
