@@ -27,16 +27,6 @@ namespace Microsoft.Robotics.PhysicalModel
             return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         }
 
-        public static Vector3 operator -(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        }
-
-        public static Vector3 operator *(Vector3 v, float s)
-        {
-            return new Vector3(v.X * s, v.Y * s, v.Z * s);
-        }
-
         public override string ToString()
         {
             return "(" + X + ", " + Y + ", " + Z + ")";

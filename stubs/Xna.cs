@@ -52,11 +52,6 @@ namespace Microsoft.Xna.Framework
             return new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         }
 
-        public static Vector3 operator -(Vector3 v)
-        {
-            return new Vector3(-v.X, -v.Y, -v.Z);
-        }
-
         public static Vector3 operator *(Vector3 v, float s)
         {
             return new Vector3(v.X * s, v.Y * s, v.Z * s);
@@ -65,19 +60,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 operator *(float s, Vector3 v)
         {
             return new Vector3(v.X * s, v.Y * s, v.Z * s);
-        }
-
-        /// <summary>
-        /// Component-wise product.
-        /// </summary>
-        public static Vector3 operator *(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.X * b.X, a.Y * b.Y, a.Z * b.Z);
-        }
-
-        public static Vector3 operator /(Vector3 v, float s)
-        {
-            return new Vector3(v.X / s, v.Y / s, v.Z / s);
         }
 
         public float Length()
@@ -90,19 +72,9 @@ namespace Microsoft.Xna.Framework
             return X * X + Y * Y + Z * Z;
         }
 
-        public static float Dot(Vector3 a, Vector3 b)
-        {
-            return a.X * b.X + a.Y * b.Y + a.Z * b.Z;
-        }
-
         public static Vector3 Cross(Vector3 a, Vector3 b)
         {
             return new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
-        }
-
-        public static Vector3 Normalize(Vector3 v)
-        {
-            return v / v.Length();
         }
 
         /// <summary>
@@ -186,12 +158,6 @@ namespace Microsoft.Xna.Framework
         {
             float s = (float)Math.Sin(angle / 2);
             return new Quaternion(axis.X * s, axis.Y * s, axis.Z * s, (float)Math.Cos(angle / 2));
-        }
-
-        public static Quaternion Inverse(Quaternion q)
-        {
-            float n = q.X * q.X + q.Y * q.Y + q.Z * q.Z + q.W * q.W;
-            return new Quaternion(-q.X / n, -q.Y / n, -q.Z / n, q.W / n);
         }
 
         /// <summary>
@@ -318,22 +284,13 @@ namespace Microsoft.Xna.Framework
     }
 
     /// <summary>
-    /// Angle helpers and constants.
+    /// Angle helper.
     /// </summary>
     public static class MathHelper
     {
-        public const float Pi = (float)Math.PI;
-        public const float PiOver2 = (float)(Math.PI / 2);
-        public const float TwoPi = (float)(Math.PI * 2);
-
         public static float ToRadians(float degrees)
         {
             return degrees * (float)(Math.PI / 180);
-        }
-
-        public static float ToDegrees(float radians)
-        {
-            return radians * (float)(180 / Math.PI);
         }
     }
 }
