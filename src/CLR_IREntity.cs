@@ -121,6 +121,10 @@ namespace CS.Rescue.Lib
 
                 if (LastResults != null)
                 {
+                    // hand the scan to the registered notification target
+                    if (_serviceNotification != null)
+                        _serviceNotification.Post(LastResults);
+
                     // reset distance
                     float d_min_sqr = RaycastProperties.Range * RaycastProperties.Range;
                     xna.Vector4 v_origin = new xna.Vector4(TypeConversion.ToXNA(RaycastProperties.OriginPose.Position), 1.0f);

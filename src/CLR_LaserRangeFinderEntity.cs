@@ -124,6 +124,6 @@ namespace CS.Rescue.Lib
             _serviceNotification = notificationTarget;
         }
 
-        private Port<RaycastResult> _serviceNotification;
+        protected Port<RaycastResult> _serviceNotification;
     }
 }

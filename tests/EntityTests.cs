@@ -369,19 +369,29 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J23_IrReadsNearestOfThreeRaysOrFullRange()
+        public void J23_IrReadsNearestOfThreeRaysOrFullRangeAndNotifiesItsPort()
         {
             Engine.Clear();
             VisualEntity holder = new VisualEntity();
             CLR_IREntity ir = new CLR_IREntity(new P.Pose(new P.Vector3()));
             holder.InsertEntity(ir);
             Engine.Insert(holder);
+            Port<RaycastResult> notified = new Port<RaycastResult>();
+            ir.Register(notified);
             // The rays go along -Z at -3, 0 and +3 degrees: a wall 1 m ahead and a post at 0.5 m
             // that only the first ray (x = +0.026 there) meets.
             SingleShapeEntity wall = Box(new P.Vector3(0, 0, -1.05f), new P.Vector3(1, 0.2f, 0.1f));
             SingleShapeEntity post = Box(new P.Vector3(0.0275f, 0, -0.51f), new P.Vector3(0.025f, 0.2f, 0.02f));
             Engine.Step(0.2);
             Assert.InRange(ir.Distance, 0.499f, 0.503f);
+            // The scan reaches the registered port, its nearest impact at the sensor's distance.
+            RaycastResult result;
+            Assert.True(notified.Test(out result));
+            P.Vector3 origin = ir.RaycastProperties.OriginPose.Position;
+            double nearest = double.MaxValue;
+            foreach (RaycastImpactPoint impact in result.ImpactPoints)
+                nearest = Math.Min(nearest, new X.Vector3(impact.Position.X - origin.X, impact.Position.Y - origin.Y, impact.Position.Z - origin.Z).Length());
+            Assert.Equal(ir.Distance, nearest, 4);
 
             post.Dispose();
             Engine.Step(0.2);
@@ -390,7 +400,6 @@ namespace CS.Rescue.Lib.Tests
             Engine.Step(0.2);
             Assert.Equal(1.86f, ir.Distance);
 
-            ir.Register(new Port<RaycastResult>());
             Assert.Throws<InvalidOperationException>(() => ir.Register(new Port<RaycastResult>()));
         }
 
