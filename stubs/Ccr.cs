@@ -25,8 +25,7 @@ namespace Microsoft.Ccr.Core
 
         public void Post(T item)
         {
-            lock (_items)
-                _items.Enqueue(item);
+            _items.Enqueue(item);
             Action posted = Posted;
             if (posted != null)
                 posted();
@@ -37,13 +36,10 @@ namespace Microsoft.Ccr.Core
         /// </summary>
         public bool Test(out T item)
         {
-            lock (_items)
+            if (_items.Count > 0)
             {
-                if (_items.Count > 0)
-                {
-                    item = _items.Dequeue();
-                    return true;
-                }
+                item = _items.Dequeue();
+                return true;
             }
             item = default(T);
             return false;
@@ -67,11 +63,6 @@ namespace Microsoft.Ccr.Core
         public void Post(T0 item)
         {
             P0.Post(item);
-        }
-
-        public void Post(T1 item)
-        {
-            P1.Post(item);
         }
     }
 
@@ -119,16 +110,13 @@ namespace Microsoft.Ccr.Core
             T0 m0 = default(T0);
             T1 m1 = default(T1);
             bool got0 = false;
-            lock (this)
-            {
-                if (_done)
-                    return;
-                if (_ports.P0.Test(out m0))
-                    got0 = true;
-                else if (!_ports.P1.Test(out m1))
-                    return;
-                _done = true;
-            }
+            if (_done)
+                return;
+            if (_ports.P0.Test(out m0))
+                got0 = true;
+            else if (!_ports.P1.Test(out m1))
+                return;
+            _done = true;
             _ports.P0.Posted -= TryRun;
             _ports.P1.Posted -= TryRun;
             if (got0)
@@ -170,11 +158,8 @@ namespace Microsoft.Ccr.Core
     /// </summary>
     public class DispatcherQueue
     {
-        public string Name { get; private set; }
-
         public DispatcherQueue(string name, Dispatcher dispatcher)
         {
-            Name = name;
         }
     }
 }

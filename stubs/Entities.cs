@@ -454,9 +454,8 @@ namespace Microsoft.Robotics.Simulation.Engine
         /// </summary>
         public void CaptureScene(PortSet<int[], System.Exception> result)
         {
-            PhysicsEngine physics = PhysicsEngine ?? SimulationEngine.GlobalInstancePort.PhysicsEngine;
             X.Vector3 eye = Eye;
-            List<PlacedBox> boxes = physics.PlacedBoxesBelow(eye.Y);
+            List<PlacedBox> boxes = PhysicsEngine.PlacedBoxesBelow(eye.Y);
 
             PlacedBox under = Topmost(boxes, eye.X, eye.Z);
             float height = eye.Y - (under != null ? under.Top : 0);

@@ -26,11 +26,6 @@ namespace Microsoft.Robotics.PhysicalModel
         {
             return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         }
-
-        public override string ToString()
-        {
-            return "(" + X + ", " + Y + ", " + Z + ")";
-        }
     }
 
     /// <summary>
@@ -55,11 +50,6 @@ namespace Microsoft.Robotics.PhysicalModel
         public static Vector4 operator +(Vector4 a, Vector4 b)
         {
             return new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W);
-        }
-
-        public override string ToString()
-        {
-            return "(" + X + ", " + Y + ", " + Z + ", " + W + ")";
         }
     }
 
@@ -104,11 +94,6 @@ namespace Microsoft.Robotics.PhysicalModel
                 a.W * b.Y + a.Y * b.W + a.Z * b.X - a.X * b.Z,
                 a.W * b.Z + a.Z * b.W + a.X * b.Y - a.Y * b.X,
                 a.W * b.W - a.X * b.X - a.Y * b.Y - a.Z * b.Z);
-        }
-
-        public override string ToString()
-        {
-            return "(" + X + ", " + Y + ", " + Z + ", " + W + ")";
         }
     }
 

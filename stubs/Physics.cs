@@ -310,9 +310,7 @@ namespace Microsoft.Robotics.Simulation.Physics
                 : TypeConversion.ToXNA(q);
             X.Vector3 origin = TypeConversion.ToXNA(properties.OriginPose.Position);
 
-            int rays = 1;
-            if (properties.AngleIncrement > 0)
-                rays = (int)System.Math.Floor((properties.EndAngle - properties.StartAngle) / properties.AngleIncrement + 1e-4) + 1;
+            int rays = (int)System.Math.Floor((properties.EndAngle - properties.StartAngle) / properties.AngleIncrement + 1e-4) + 1;
 
             RaycastResult result = new RaycastResult();
             for (int i = 0; i < rays; i++)

@@ -1,8 +1,8 @@
 // Stand-in for the simulation host of Microsoft Robotics Developer Studio (Microsoft.Robotics.Simulation.Engine):
 // the engine port, frame updates, camera views and the conversions between PhysicalModel and XNA types. Plain
-// replacement so the library runs here; there is no renderer and no physics simulation. The host program (the
-// example, the tests) drives it through SimulationEngine.GlobalInstancePort: Insert, Step, CurrentView,
-// PhysicsEngine and Clear.
+// replacement so the library runs here; there is no renderer and no physics simulation. The example host
+// program drives it through SimulationEngine.GlobalInstancePort with Insert and Step; CurrentView and Clear are
+// there for the tests to see and reset it.
 using System.Collections.Generic;
 using Microsoft.Robotics.Simulation.Physics;
 using Microsoft.Xna.Framework.Graphics;
@@ -38,14 +38,6 @@ namespace Microsoft.Robotics.Simulation.Engine
         private PhysicsEngine _physicsEngine = new PhysicsEngine();
         private CameraView _currentView;
         private double _applicationTime;
-
-        /// <summary>
-        /// The one physics engine every inserted entity is initialized with.
-        /// </summary>
-        public PhysicsEngine PhysicsEngine
-        {
-            get { return _physicsEngine; }
-        }
 
         /// <summary>
         /// The view last given to Update(CameraView); null until then.

@@ -20,8 +20,7 @@ namespace SpeechLib
     /// </summary>
     public enum SpeechRunState
     {
-        SRSEDone = 1,
-        SRSEIsSpeaking = 2
+        SRSEDone = 1
     }
 
     /// <summary>
@@ -41,11 +40,6 @@ namespace SpeechLib
         internal SpObjectTokens(List<SpObjectToken> tokens)
         {
             _tokens = tokens;
-        }
-
-        public int Count
-        {
-            get { return _tokens.Count; }
         }
 
         public SpObjectToken Item(int index)

@@ -97,11 +97,6 @@ namespace Microsoft.Xna.Framework
             Vector3 t = 2 * Cross(u, v);
             return v + q.W * t + Cross(u, t);
         }
-
-        public override string ToString()
-        {
-            return "{X:" + X + " Y:" + Y + " Z:" + Z + "}";
-        }
     }
 
     /// <summary>
@@ -170,11 +165,6 @@ namespace Microsoft.Xna.Framework
                 a.W * b.Y + a.Y * b.W + a.Z * b.X - a.X * b.Z,
                 a.W * b.Z + a.Z * b.W + a.X * b.Y - a.Y * b.X,
                 a.W * b.W - a.X * b.X - a.Y * b.Y - a.Z * b.Z);
-        }
-
-        public override string ToString()
-        {
-            return "{X:" + X + " Y:" + Y + " Z:" + Z + " W:" + W + "}";
         }
     }
 
@@ -394,40 +384,28 @@ namespace Microsoft.Xna.Framework.Input
         [DllImport("libX11.so.6")]
         private static extern byte XKeysymToKeycode(IntPtr display, UIntPtr keysym);
 
-        private static readonly object _lock = new object();
         private static bool _opened;
         private static IntPtr _display;
 
         public static KeyboardState GetState()
         {
-            lock (_lock)
+            if (!_opened)
             {
-                try
-                {
-                    if (!_opened)
-                    {
-                        _opened = true;
-                        _display = XOpenDisplay(IntPtr.Zero);
-                    }
-                    if (_display == IntPtr.Zero)
-                        return new KeyboardState();
-                    byte[] map = new byte[32];
-                    XQueryKeymap(_display, map);
-                    List<Keys> held = new List<Keys>();
-                    foreach (Keys key in Enum.GetValues(typeof(Keys)))
-                    {
-                        int code = XKeysymToKeycode(_display, new UIntPtr(KeySym(key)));
-                        if (code != 0 && (map[code / 8] & (1 << (code % 8))) != 0)
-                            held.Add(key);
-                    }
-                    return new KeyboardState(held.ToArray());
-                }
-                catch (Exception)
-                {
-                    // libX11 missing or failing: no key held
-                    return new KeyboardState();
-                }
+                _opened = true;
+                _display = XOpenDisplay(IntPtr.Zero);
             }
+            if (_display == IntPtr.Zero)
+                return new KeyboardState();
+            byte[] map = new byte[32];
+            XQueryKeymap(_display, map);
+            List<Keys> held = new List<Keys>();
+            foreach (Keys key in Enum.GetValues(typeof(Keys)))
+            {
+                int code = XKeysymToKeycode(_display, new UIntPtr(KeySym(key)));
+                if (code != 0 && (map[code / 8] & (1 << (code % 8))) != 0)
+                    held.Add(key);
+            }
+            return new KeyboardState(held.ToArray());
         }
 
         /// <summary>

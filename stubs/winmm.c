@@ -1,6 +1,6 @@
 /* Stand-in for winmm.dll's mciSendString (the Windows Media Control Interface), which the music player
  * entity calls to open, play and close its sound file. Plain replacement so the library runs here: it
- * plays nothing and answers success (0) with an empty reply. When the environment variable MCI_LOG names
+ * plays nothing and answers success (0). When the environment variable MCI_LOG names
  * a file, each command string is appended to it as one line, so a test can see the commands in order.
  * Mono loads it as libwinmm.so for DllImport("winmm.dll"). */
 #include <stdio.h>
@@ -18,7 +18,5 @@ int mciSendStringA(const char *cmd, char *ret, unsigned int len, void *hwnd)
             fclose(f);
         }
     }
-    if (ret != NULL && len > 0)
-        ret[0] = '\0';
     return 0;
 }

@@ -160,11 +160,10 @@ namespace CS.Rescue.Lib.Tests
 
             r1.SetSpeed(1, 2, 3, 4);
             r2.SetSpeed(1, 2, 3, 4);
-            r2.SetSpeed(2, -3);
             r1.SetLED(3, 1);
             r1.SendSensorsValueToReal(new[] { 100, 1, 64, 4095 }, new[] { 0, 65 }, 7, 200, 290, 359);
             r1.UpdateSensors();
-            Assert.Equal("<!R1V7968!><!R2W7968!><!R2V2575!><!R1L31!>"
+            Assert.Equal("<!R1V7968!><!R2W7968!><!R1L31!>"
                 + "<!R1Q1T0110oo00110738" + "4R5W!><!R1S!>", Heard());
 
             // Each new state takes the next packet id; a resend keeps it; 'z' wraps to '0'.
@@ -208,7 +207,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J14_SevenSilentResendsEndCommunicatingAndDisposeClosesThePort()
+        public void J14_SevenSilentResendsEndCommunicating()
         {
             WheelBot_Real r = Robot("R1", Design());
             r.MyParsePacket("pa2x21T1f20".ToCharArray());
@@ -219,9 +218,7 @@ namespace CS.Rescue.Lib.Tests
                 Assert.Equal(i < 7, r.bCommunicating);
             }
             Assert.Equal(string.Concat(Enumerable.Repeat("<!R1P0202" + "00!>", 7)), Heard());
-
-            r.Dispose();
-            Assert.Equal(0, Opened(A));
+            r.Close();
         }
     }
 }

@@ -55,12 +55,11 @@ namespace CSR
         }
 
         /// <summary>
-        /// Loads the AI library, first unloading any loaded one. False when the file can't be
-        /// loaded or lacks SetSensorData or GetActuatorCommand.
+        /// Loads the AI library; the caller unloads any loaded one first. False when the file can't
+        /// be loaded.
         /// </summary>
         public bool LoadAI(string file)
         {
-            UnLoadAI();
             _module = LoadLibrary(file);
             if (_module == IntPtr.Zero) return false;
             _setSensorData = Bind<IntsFn>("SetSensorData");
@@ -77,9 +76,7 @@ namespace CSR
             _setSuperObj = Bind<Set3Fn>("gSetSuperObj");
             _updateObjectInfo = Bind<Set4Fn>("gUpdateObjectInfo");
             _getSuperObj = Bind<Get3Fn>("gGetSuperObj");
-            if (_setSensorData != null && _getActuatorCommand != null) return true;
-            UnLoadAI();
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -104,25 +101,61 @@ namespace CSR
             get { return Str(_teamName); }
         }
 
-        public void SetGameID(int id) { _setGameID?.Invoke(id); }
+        public void SetGameID(int id)
+        {
+            if (_setGameID != null)
+                _setGameID(id);
+        }
         public int GetGameID() { return _getGameID != null ? _getGameID() : 0; }
         public string GetDebugInfo() { return Str(_getDebugInfo); }
-        public void SetSensorData(int[] data) { _setSensorData?.Invoke(data); }
+        public void SetSensorData(int[] data)
+        {
+            if (_setSensorData != null)
+                _setSensorData(data);
+        }
         /// <summary>
         /// The AI fills data, one command per actuator of the design.
         /// </summary>
-        public void GetActuatorCommand(int[] data) { _getActuatorCommand?.Invoke(data); }
-        public void SetImgProcResults(int[] results) { _setImgProcResults?.Invoke(results); }
+        public void GetActuatorCommand(int[] data)
+        {
+            if (_getActuatorCommand != null)
+                _getActuatorCommand(data);
+        }
+        public void SetImgProcResults(int[] results)
+        {
+            if (_setImgProcResults != null)
+                _setImgProcResults(results);
+        }
         /// <summary>
         /// pixels holds 320 * 240 values 0xRRGGBB; the AI writes into results (128 values).
         /// </summary>
-        public void gImageProcess(int[] pixels, int[] results) { _imageProcess?.Invoke(pixels, results); }
+        public void gImageProcess(int[] pixels, int[] results)
+        {
+            if (_imageProcess != null)
+                _imageProcess(pixels, results);
+        }
         public int gGetTeleport() { return _getTeleport != null ? _getTeleport() : 0; }
         public int gGetMySMS() { return _getMySMS != null ? _getMySMS() : 0; }
-        public void gUpdateRobInfo(int sms, int x, int y) { _updateRobInfo?.Invoke(sms, x, y); }
-        public void gUpdateObjectInfo(int x, int y, int state, int duration) { _updateObjectInfo?.Invoke(x, y, state, duration); }
-        public void gSetSuperObj(int x, int y, int num) { _setSuperObj?.Invoke(x, y, num); }
-        public void gGetSuperObj(ref int x, ref int y, ref int num) { _getSuperObj?.Invoke(ref x, ref y, ref num); }
+        public void gUpdateRobInfo(int sms, int x, int y)
+        {
+            if (_updateRobInfo != null)
+                _updateRobInfo(sms, x, y);
+        }
+        public void gUpdateObjectInfo(int x, int y, int state, int duration)
+        {
+            if (_updateObjectInfo != null)
+                _updateObjectInfo(x, y, state, duration);
+        }
+        public void gSetSuperObj(int x, int y, int num)
+        {
+            if (_setSuperObj != null)
+                _setSuperObj(x, y, num);
+        }
+        public void gGetSuperObj(ref int x, ref int y, ref int num)
+        {
+            if (_getSuperObj != null)
+                _getSuperObj(ref x, ref y, ref num);
+        }
 
         T Bind<T>(string name) where T : class
         {

@@ -24,9 +24,5 @@ namespace CS.Base.ZigbeeCOM
             get { return _BaudRate; }
             set { _BaudRate = value; }
         }
-
-        public ComPara()
-        {
-        }
     }
 }

@@ -21,16 +21,10 @@ namespace CS.Base.ZigbeeCOM
         public delegate void ParsePacket(char[] packet);
 
         /// <summary>
-        /// The wait of one read or write in milliseconds when Open is given 0. The reader checks
-        /// after each read whether its port is being closed.
+        /// The wait of one read or write in milliseconds. The reader checks after each read
+        /// whether its port is being closed.
         /// </summary>
         private const int DefaultTimeout = 100;
-
-        private class Robot
-        {
-            public ParsePacket Parse;
-            public Action<string> OnError;
-        }
 
         /// <summary>
         /// One open port, its reader thread and the robots registered on it by ID.
@@ -40,53 +34,45 @@ namespace CS.Base.ZigbeeCOM
             public SerialPort Port;
             public Thread Reader;
             public volatile bool Stopping;
-            public Dictionary<string, Robot> Robots = new Dictionary<string, Robot>();
+            public Dictionary<string, ParsePacket> Robots = new Dictionary<string, ParsePacket>();
         }
 
         // Open ports by port name; also the lock for everything in them.
-        private static readonly Dictionary<string, OpenPort> ports = new Dictionary<string, OpenPort>();
+        private static readonly Dictionary<string, OpenPort> _ports = new Dictionary<string, OpenPort>();
 
         /// <summary>
         /// Opens the port if it is not open yet and registers the robot on it; the frames use the
-        /// first two characters of id. onError (may be null) gets a message when the port can't be
-        /// opened or later fails. timeout is the longest wait of one read or write in milliseconds
-        /// (0 means 100), set by the robot that opens the port; a write that times out is dropped.
-        /// Returns true when the port is open and the robot is registered.
+        /// first two characters of id. Its callers pass null for onError and 0 for timeout: a read
+        /// or write waits DefaultTimeout, and a write that fails is dropped. Returns true when the
+        /// port is open and the robot is registered, false when the port can't be opened.
         /// </summary>
         public static bool Open(ComPara para, string id, ParsePacket callback, Action<string> onError, int timeout)
         {
-            if (para == null || string.IsNullOrEmpty(para.PortName) || id == null || id.Length < 2 || callback == null)
-                return false;
-
-            lock (ports)
+            lock (_ports)
             {
                 OpenPort p;
-                if (!ports.TryGetValue(para.PortName, out p))
+                if (!_ports.TryGetValue(para.PortName, out p))
                 {
                     p = new OpenPort();
-                    p.Port = new SerialPort(para.PortName, para.BaudRate);
-                    p.Port.ReadTimeout = timeout > 0 ? timeout : DefaultTimeout;
-                    p.Port.WriteTimeout = p.Port.ReadTimeout;
                     try
                     {
+                        p.Port = new SerialPort(para.PortName, para.BaudRate);
+                        p.Port.ReadTimeout = DefaultTimeout;
+                        p.Port.WriteTimeout = DefaultTimeout;
                         p.Port.Open();
                     }
-                    catch (Exception e)
+                    catch
                     {
-                        onError?.Invoke("Can't open " + para.PortName + ": " + e.Message);
                         return false;
                     }
-                    p.Reader = new Thread(() => ReadLoop(p));
+                    p.Reader = new Thread(new ParameterizedThreadStart(ReadLoop));
                     p.Reader.IsBackground = true;
                     p.Reader.Name = "ZigBee " + para.PortName;
-                    ports.Add(para.PortName, p);
-                    p.Reader.Start();
+                    _ports.Add(para.PortName, p);
+                    p.Reader.Start(p);
                 }
 
-                Robot robot = new Robot();
-                robot.Parse = callback;
-                robot.OnError = onError;
-                p.Robots[id.Substring(0, 2)] = robot;
+                p.Robots[id.Substring(0, 2)] = callback;
             }
             return true;
         }
@@ -97,14 +83,10 @@ namespace CS.Base.ZigbeeCOM
         /// </summary>
         public static void Send(ComPara para, char[] frame)
         {
-            if (para == null || para.PortName == null)
-                return;
-
-            OpenPort p;
-            string error = null;
-            lock (ports)
+            lock (_ports)
             {
-                if (!ports.TryGetValue(para.PortName, out p))
+                OpenPort p;
+                if (!_ports.TryGetValue(para.PortName, out p))
                     return;
 
                 byte[] bytes = new byte[frame.Length];
@@ -114,13 +96,10 @@ namespace CS.Base.ZigbeeCOM
                 {
                     p.Port.Write(bytes, 0, bytes.Length);
                 }
-                catch (Exception e)
+                catch
                 {
-                    error = "Can't write to " + para.PortName + ": " + e.Message;
                 }
             }
-            if (error != null)
-                Report(p, error);
         }
 
         /// <summary>
@@ -130,17 +109,14 @@ namespace CS.Base.ZigbeeCOM
         /// </summary>
         public static int Close(ComPara para, string id)
         {
-            if (para == null || para.PortName == null || id == null || id.Length < 2)
-                return -1;
-
             OpenPort p;
-            lock (ports)
+            lock (_ports)
             {
-                if (!ports.TryGetValue(para.PortName, out p) || !p.Robots.Remove(id.Substring(0, 2)))
+                if (!_ports.TryGetValue(para.PortName, out p) || !p.Robots.Remove(id.Substring(0, 2)))
                     return -1;
                 if (p.Robots.Count > 0)
                     return p.Robots.Count;
-                ports.Remove(para.PortName);
+                _ports.Remove(para.PortName);
                 p.Stopping = true;
             }
 
@@ -156,8 +132,9 @@ namespace CS.Base.ZigbeeCOM
         /// The reader thread of one port: reads until the port is closed or fails, and passes the
         /// complete frames on.
         /// </summary>
-        private static void ReadLoop(OpenPort p)
+        private static void ReadLoop(object state)
         {
+            OpenPort p = (OpenPort)state;
             byte[] buffer = new byte[256];
             StringBuilder pending = new StringBuilder();
             while (!p.Stopping)
@@ -171,10 +148,8 @@ namespace CS.Base.ZigbeeCOM
                 {
                     continue;
                 }
-                catch (Exception e)
+                catch
                 {
-                    if (!p.Stopping)
-                        Report(p, "Can't read from " + p.Port.PortName + ": " + e.Message);
                     return;
                 }
 
@@ -230,34 +205,21 @@ namespace CS.Base.ZigbeeCOM
 
         private static void Deliver(OpenPort p, string id, char[] payload)
         {
-            Robot robot;
-            lock (ports)
+            ParsePacket parse;
+            lock (_ports)
             {
-                if (!p.Robots.TryGetValue(id, out robot))
+                if (!p.Robots.TryGetValue(id, out parse))
                     return;
             }
 
             // An exception in a robot's callback must not end the reader of the port.
             try
             {
-                robot.Parse(payload);
+                parse(payload);
             }
-            catch (Exception e)
+            catch
             {
-                Report(p, "Packet from " + id + " failed: " + e.Message);
             }
-        }
-
-        /// <summary>
-        /// Tells every robot on the port that has an error callback.
-        /// </summary>
-        private static void Report(OpenPort p, string message)
-        {
-            List<Robot> robots;
-            lock (ports)
-                robots = new List<Robot>(p.Robots.Values);
-            foreach (Robot robot in robots)
-                robot.OnError?.Invoke(message);
         }
     }
 }
