@@ -127,6 +127,7 @@ namespace CS.Rescue.Lib
 
                     // reset distance
                     float d_min_sqr = RaycastProperties.Range * RaycastProperties.Range;
+                    Distance = RaycastProperties.Range;
                     xna.Vector4 v_origin = new xna.Vector4(TypeConversion.ToXNA(RaycastProperties.OriginPose.Position), 1.0f);
 
                     // make sure we're not getting hits from another part of this ent
@@ -144,8 +145,8 @@ namespace CS.Rescue.Lib
                         if (d2_curr < d_min_sqr)
                         {
                             d_min_sqr = d2_curr;
-                            // Distance is only written when a closer hit is found; if every impact
-                            // is skipped, the last value stays.
+                            // Distance is written when a closer hit is found; if every impact is
+                            // skipped or out of range, it stays at the full range set above.
                             Distance = (float)Math.Sqrt(d_min_sqr);
                         }
                     }

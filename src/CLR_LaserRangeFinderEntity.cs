@@ -53,6 +53,7 @@ namespace CS.Rescue.Lib
         /// <summary>
         /// Public and settable; a null value is read by subclasses as no scan this frame.
         /// </summary>
+        [DataMember]
         public W.RaycastProperties RaycastProperties { get { return _raycastProperties; } set { _raycastProperties = value; } }
         
 

@@ -164,10 +164,9 @@ namespace CS.Rescue.Lib
             Microsoft.Xna.Framework.Vector3 originPos = new Microsoft.Xna.Framework.Vector3(0, 0, 0);
             field = fd;
             this._Obstacles = Obs;
-            // The start-point X values have no field offset added; only Z is shifted by the field
-            // position.
-            _BlueStartPos = new Microsoft.Xna.Framework.Vector3(fd.field_info.StartPoint_BlueA.X , 0.002f, fd.field_info.StartPoint_BlueA.Z + fd.Position.Z);
-            _RedStartPos = new Microsoft.Xna.Framework.Vector3(fd.field_info.StartPoint_RedA.X , 0.002f, fd.field_info.StartPoint_RedA.Z + fd.Position.Z);
+            // The start points are shifted by the field position.
+            _BlueStartPos = new Microsoft.Xna.Framework.Vector3(fd.field_info.StartPoint_BlueA.X + fd.Position.X, 0.002f, fd.field_info.StartPoint_BlueA.Z + fd.Position.Z);
+            _RedStartPos = new Microsoft.Xna.Framework.Vector3(fd.field_info.StartPoint_RedA.X + fd.Position.X, 0.002f, fd.field_info.StartPoint_RedA.Z + fd.Position.Z);
             bool findpos = false;
             Microsoft.Xna.Framework.Vector3 tempPos = this.Position;
             while (!findpos)
@@ -246,11 +245,12 @@ namespace CS.Rescue.Lib
 
                     float velocity = 0.06f * this.speedRatio;//m/s
                     float accVelocity = 0.06f * this.speedRatio;//m/s
-                    // Now is set once at construction and never updated, so after the first 0.1 s
-                    // dTime is always clamped to 0.1; a step is then about 0.006 m at full speed.
+                    // dTime is the time since the last step, clamped to 0.1 s; a step is then at
+                    // most about 0.006 m at full speed.
                     float dTime = (float)(DateTime.Now - Now).TotalSeconds;
                     if (dTime > 0.1)
                         dTime = 0.1f;
+                    Now = DateTime.Now;
                     this._CurPos.X += velocity * dTime * (dirSpeed[dir, 0] + ranX);
                     this._CurPos.Z += accVelocity  * dTime * (dirSpeed[dir, 1] + ranY);
                     curDirection = dir;

@@ -163,9 +163,9 @@ namespace CS.Rescue.Lib {
 			}
 			catch
 			{ }
-			// When the voice reports it is done, the state becomes Wating, which GetPlayState
-			// counts.
-			if (this.Voice.Status.RunningState == SpeechRunState.SRSEDone)
+			// When the voice reports it is done while Playing, the state becomes Wating, which
+			// GetPlayState counts; Stop and Pause are kept.
+			if (this.play_state == PlayState.Playing && this.Voice.Status.RunningState == SpeechRunState.SRSEDone)
 			{
 				this.play_state = PlayState.Wating;
 			}

@@ -448,8 +448,7 @@ namespace CS.Rescue.Lib
 
 
             // Text is drawn straight onto the resource bitmap without clearing it first. Each
-            // redraw paints over what is already there, so the background image must hide old
-            // text.
+            // redraw fetches a fresh copy of it and disposes it once its pixels are read.
             Bitmap bitmap = Resources.ScoreBoardPNG;
             if (bitmap == null) return;
 
@@ -465,12 +464,15 @@ namespace CS.Rescue.Lib
             fmt2.Alignment = StringAlignment.Near;
             fmt2.LineAlignment = StringAlignment.Near;
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize);
             canvas.DrawString(_BlueTeamName, textFont, System.Drawing.Brushes.Blue, new System.Drawing.Rectangle(0, 60, 320, 80), fmt);
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize+20);
             canvas.DrawString(_BlueScore, textFont, System.Drawing.Brushes.Blue, new System.Drawing.Rectangle(0, 110, 320, 80), fmt);
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize + 18);
             for (int i = 0; i < BlueA_FoundGems.Count; i++)
             {
@@ -484,15 +486,19 @@ namespace CS.Rescue.Lib
                 canvas.DrawString("○", textFont, System.Drawing.Brushes.Gray, new System.Drawing.Rectangle(10 + i * 28, 160, 40, 80), fmt);
             }
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize+4);
             canvas.DrawString(_BlueA_LoadString, textFont, System.Drawing.Brushes.Blue, new System.Drawing.Rectangle(150, 160, 170, 80), fmt2);
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize);
             canvas.DrawString(_RedTeamName, textFont, System.Drawing.Brushes.Red, new System.Drawing.Rectangle(712, 60, 320, 80), fmt);
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize + 20);
             canvas.DrawString(_RedScore, textFont, System.Drawing.Brushes.Red, new System.Drawing.Rectangle(712, 110, 320, 80), fmt);
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize + 18);
             for (int i = 0; i < RedA_FoundGems.Count; i++)
             {
@@ -503,9 +509,11 @@ namespace CS.Rescue.Lib
                 canvas.DrawString("○", textFont, System.Drawing.Brushes.Gray, new System.Drawing.Rectangle(722 + i * 28, 160, 40, 80), fmt);
             }
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize+4);
             canvas.DrawString(_RedA_LoadString, textFont, System.Drawing.Brushes.Red, new System.Drawing.Rectangle(862, 160, 170, 80), fmt2);
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize+6);
             // The clock colour shows GameStatus: 0 is spring green, 1 is chocolate, and any other
             // value is violet.
@@ -515,6 +523,11 @@ namespace CS.Rescue.Lib
                 canvas.DrawString(_GameTime, textFont, System.Drawing.Brushes.Chocolate, new System.Drawing.Rectangle(305, 150, 420, 80), fmt);
             else
                 canvas.DrawString(_GameTime, textFont, System.Drawing.Brushes.Violet, new System.Drawing.Rectangle(305, 150, 420, 80), fmt);
+
+            textFont.Dispose();
+            fmt.Dispose();
+            fmt2.Dispose();
+            canvas.Dispose();
 
             uint[] argbData = new uint[bitmap.Width * bitmap.Height];
 
@@ -536,6 +549,7 @@ namespace CS.Rescue.Lib
 
             }
             bitmap.UnlockBits(bmd);
+            bitmap.Dispose();
 
             frame_count++;
             // Uploads alternate between two textures, so the texture being written is not the one
@@ -572,12 +586,15 @@ namespace CS.Rescue.Lib
             fmt2.Alignment = StringAlignment.Near;
             fmt2.LineAlignment = StringAlignment.Center;
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize);
             canvas.DrawString(_BlueTeamName, textFont, System.Drawing.Brushes.Blue, new System.Drawing.Rectangle(0, 60, 320, 60), fmt);
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize + 20);
             canvas.DrawString(_BlueScore, textFont, System.Drawing.Brushes.Blue, new System.Drawing.Rectangle(0, 106, 320, 60), fmt);
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize + 18);
             for (int i = 0; i < BlueA_FoundGems.Count; i++)
             {
@@ -590,15 +607,19 @@ namespace CS.Rescue.Lib
                 canvas.DrawString("○", textFont, System.Drawing.Brushes.Gray, new System.Drawing.Rectangle(106 + i * 28, 136, 40, 80), fmt);
             }
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize + 4);
             canvas.DrawString(_BlueA_LoadString, textFont, System.Drawing.Brushes.Blue, new System.Drawing.Rectangle(148, 136, 170, 80), fmt2);
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize);
             canvas.DrawString(_RedTeamName, textFont, System.Drawing.Brushes.Red, new System.Drawing.Rectangle(712, 60, 320, 60), fmt);
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize + 20);
             canvas.DrawString(_RedScore, textFont, System.Drawing.Brushes.Red, new System.Drawing.Rectangle(712, 106, 320, 60), fmt);
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize + 18);
             for (int i = 0; i < RedA_FoundGems.Count; i++)
             {
@@ -609,11 +630,18 @@ namespace CS.Rescue.Lib
                 canvas.DrawString("○", textFont, System.Drawing.Brushes.Gray, new System.Drawing.Rectangle(818 + i * 28, 136, 40, 80), fmt);
             }
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize + 4);
             canvas.DrawString(_RedA_LoadString, textFont, System.Drawing.Brushes.Red, new System.Drawing.Rectangle(860, 136, 170, 80), fmt2);
 
+            textFont.Dispose();
             textFont = new System.Drawing.Font(_fontFamily, _fontSize + 6);
             canvas.DrawString(_GameTime, textFont, System.Drawing.Brushes.Violet, new System.Drawing.Rectangle(325, 150, 380, 80), fmt);
+
+            textFont.Dispose();
+            fmt.Dispose();
+            fmt2.Dispose();
+            canvas.Dispose();
 
             uint[] argbData = new uint[bitmap.Width * bitmap.Height];
 
@@ -632,6 +660,7 @@ namespace CS.Rescue.Lib
 
             }
             bitmap.UnlockBits(bmd);
+            bitmap.Dispose();
 
             frame_count++;
             if (frame_count % 2 == 0)
@@ -647,6 +676,10 @@ namespace CS.Rescue.Lib
         }
         public override void Dispose()
         {
+            if (Frame1 != null)
+                Frame1.Dispose();
+            if (Frame2 != null)
+                Frame2.Dispose();
             base.Dispose();
         }
     }

@@ -520,16 +520,19 @@ namespace CS.Rescue.Lib
             sf2.LineAlignment = StringAlignment.Near;
             
             //team name
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize);
             // The blue side occupies x 0–320; the red side mirrors it at x 712–1032, so the bitmap
             // is assumed to be at least 1032 pixels wide.
             gg.DrawString(_BlueTeamName, ff, Brushes.Blue, new Rectangle(0, 60, 320, 80), sf);
 
             //score
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize+20);
             gg.DrawString(_BlueScore, ff, Brushes.Blue, new Rectangle(0, 110, 320, 80), sf);
 
             //a-level gems
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 18);
             // Gem slots are 28 pixels apart. For example, slot 5 is at x 10 + 5*28 = 150, which is
             // where the unload text begins.
@@ -545,17 +548,21 @@ namespace CS.Rescue.Lib
             }
 
             //a-level unloading blocks
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 4);
             gg.DrawString(_BlueA_LoadString, ff, Brushes.Blue, new Rectangle(150, 160, 170, 80), sf2);
       
             //team name
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize);
             gg.DrawString(_RedTeamName, ff, Brushes.Red, new Rectangle(712, 60, 320, 80), sf);
                        
             //score
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 20);
             gg.DrawString(_RedScore, ff, Brushes.Red, new Rectangle(712, 110, 320, 80), sf);
 
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 18);
             for (int i = 0; i < RedA_FoundGems.Count; i++)
             {
@@ -566,9 +573,11 @@ namespace CS.Rescue.Lib
                 gg.DrawString("○", ff, Brushes.Gray, new Rectangle(722 + i * 28, 160, 40, 80), sf);
             }
             
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 4);
             gg.DrawString(_RedA_LoadString, ff, Brushes.Red, new Rectangle(862, 160, 170, 80), sf2);
 
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize+6);
             // GameStatus picks the time color: 0 green, 1 chocolate, anything else violet.
             if(GameStatus == 0)
@@ -578,6 +587,11 @@ namespace CS.Rescue.Lib
             else
                  gg.DrawString(_GameTime, ff, Brushes.Violet, new Rectangle(305, 150, 420, 80), sf);
             
+
+            ff.Dispose();
+            sf.Dispose();
+            sf2.Dispose();
+            gg.Dispose();
 
             uint[] buffer = new uint[b.Width * b.Height];
             System.Drawing.Imaging.BitmapData data = b.LockBits(new Rectangle(0, 0, b.Width, b.Height),
@@ -595,6 +609,7 @@ namespace CS.Rescue.Lib
                 }
             }
             b.UnlockBits(data);
+            b.Dispose();
 
             // Alternates between two textures, so the one being filled is never the texture
             // currently bound to the mesh.
@@ -634,14 +649,17 @@ namespace CS.Rescue.Lib
             // with the gem row.
             sf2.LineAlignment = StringAlignment.Center;
             //team name
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize);
             gg.DrawString(_BlueTeamName, ff, Brushes.Blue, new Rectangle(0, 60, 320, 60), sf);
 
             //score
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 20);
             gg.DrawString(_BlueScore, ff, Brushes.Blue, new Rectangle(0, 106, 320, 60), sf);
 
             //A-LEVEL gems
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 18);
             for (int i = 0; i < BlueA_FoundGems.Count; i++)
             {
@@ -654,10 +672,12 @@ namespace CS.Rescue.Lib
                 gg.DrawString("○", ff, Brushes.Gray, new Rectangle(106 + i * 28, 136, 40, 80), sf);
             }
            
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 4);
             gg.DrawString(_BlueA_LoadString, ff, Brushes.Blue, new Rectangle(148, 136, 170, 80), sf2);
 
             //B-LEVEL
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 18);
             for (int i = 0; i < _BlueB_FoundGems.Count; i++)
             {
@@ -668,19 +688,23 @@ namespace CS.Rescue.Lib
                 gg.DrawString("○", ff, Brushes.Gray, new Rectangle(106 + i * 28, 166, 40, 80), sf);
             }
 
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 4);
             gg.DrawString(_BlueB_LoadString, ff, Brushes.LightBlue, new Rectangle(148, 166, 170, 80), sf2);
 
             //------- red ------
             //team name
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize);
             gg.DrawString(_RedTeamName, ff, Brushes.Red, new Rectangle(712, 60, 320, 60), sf);
 
             //score
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 20);
             gg.DrawString(_RedScore, ff, Brushes.Red, new Rectangle(712, 106, 320, 60), sf);
 
             //A-LEVEL gems
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 18);
             for (int i = 0; i < RedA_FoundGems.Count; i++)
             {
@@ -691,10 +715,12 @@ namespace CS.Rescue.Lib
                 gg.DrawString("○", ff, Brushes.Gray, new Rectangle(818 + i * 28, 136, 40, 80), sf);
             }
            
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 4);
             gg.DrawString(_RedA_LoadString, ff, Brushes.Red, new Rectangle(860, 136, 170, 80), sf2);
 
             //B-LEVEL
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 18);
             for (int i = 0; i < RedB_FoundGems.Count; i++)
             {
@@ -705,15 +731,22 @@ namespace CS.Rescue.Lib
                 gg.DrawString("○", ff, Brushes.Gray, new Rectangle(818 + i * 28, 166, 40, 80), sf);
             }
            
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 4);
             gg.DrawString(_RedB_LoadString, ff, Brushes.LightPink, new Rectangle(860, 166, 170, 80), sf2);
 
             //time
+            ff.Dispose();
             ff = new Font(_fontFamily, _fontSize + 6);
             gg.DrawString(_GameTime, ff, Brushes.Violet, new Rectangle(325, 150, 380, 80), sf);
 
             // Same BGRA-to-RGBA conversion and double-buffer swap as in UpdateFieldNormal, but
             // this version redraws every frame with no throttle.
+            ff.Dispose();
+            sf.Dispose();
+            sf2.Dispose();
+            gg.Dispose();
+
             uint[] buffer = new uint[b.Width * b.Height];
             System.Drawing.Imaging.BitmapData data = b.LockBits(new Rectangle(0, 0, b.Width, b.Height),
             System.Drawing.Imaging.ImageLockMode.ReadOnly, b.PixelFormat);
@@ -728,6 +761,7 @@ namespace CS.Rescue.Lib
                 }
             }
             b.UnlockBits(data);
+            b.Dispose();
 
             frame_count++;
             if ((frame_count % 2) == 0)
@@ -744,7 +778,10 @@ namespace CS.Rescue.Lib
 
         public override void Dispose()
         {
-            
+            if (Frame1 != null)
+                Frame1.Dispose();
+            if (Frame2 != null)
+                Frame2.Dispose();
             base.Dispose();
         }
         #endregion

@@ -976,6 +976,7 @@ namespace CS.Rescue.Lib
         public void Resume()
         {
             MResume();
+            play_state = PlayState.Playing;
         }
 
         /// <summary>

@@ -338,6 +338,14 @@ namespace Microsoft.Xna.Framework.Graphics
             if (_data != null)
                 Array.Copy(_data, data, Math.Min(_data.Length, data.Length));
         }
+
+        /// <summary>
+        /// Lets go of the kept pixels.
+        /// </summary>
+        public void Dispose()
+        {
+            _data = null;
+        }
     }
 }
 

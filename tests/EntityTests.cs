@@ -44,11 +44,13 @@ namespace CS.Rescue.Lib.Tests
                 music.Play();
                 music.bLoop = true;
                 music.Play();
+                music.Pause();
                 music.Resume();
+                Assert.Equal(PlayState.Playing, music.GetPlayState());
                 music.Stop();
                 Assert.Equal(new[] { "close MediaFile", "open \"" + song + "\" type mpegvideo alias MediaFile",
                     "play MediaFile", "pause MediaFile", "resume MediaFile", "play MediaFile REPEAT",
-                    "resume MediaFile", "close MediaFile" }, File.ReadAllLines(log));
+                    "pause MediaFile", "resume MediaFile", "close MediaFile" }, File.ReadAllLines(log));
             }
             finally
             {
@@ -68,13 +70,16 @@ namespace CS.Rescue.Lib.Tests
                 .GetField("Voice", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(speaker);
             int waits = 0;
 
+            // Stop (after Start) and Pause hold while the voice is idle.
             speaker.Start();
             speaker.Speak(0, "hello");
             Engine.Step(0.1);
             Assert.Empty(voice.Spoken);
-            Assert.Equal(PlayState.Wating, speaker.GetPlayState(ref waits));
-            speaker.GetPlayState(ref waits);
-            Assert.Equal(2, waits);
+            Assert.Equal(PlayState.Stop, speaker.GetPlayState(ref waits));
+            speaker.Pause();
+            Engine.Step(0.1);
+            Assert.Equal(PlayState.Pause, speaker.GetPlayState(ref waits));
+            Assert.Empty(voice.Spoken);
 
             speaker.Play();
             Assert.Equal(PlayState.Playing, speaker.GetPlayState(ref waits));
@@ -92,7 +97,8 @@ namespace CS.Rescue.Lib.Tests
             Engine.Step(0.1);
             Assert.Equal(new[] { "hello" }, voice.Spoken);
             Assert.Equal(PlayState.Wating, speaker.GetPlayState(ref waits));
-            Assert.Equal(1, waits);
+            speaker.GetPlayState(ref waits);
+            Assert.Equal(2, waits);
         }
 
         static uint[] Pixels(VisualEntity e)
@@ -217,12 +223,12 @@ namespace CS.Rescue.Lib.Tests
             // The list is shared: the agent now meets itself among its obstacles.
             obs.Add(agent);
             X.Vector3 p0 = agent.Position;
-            // A step lasts the time since construction, at most 0.1 s.
-            Thread.Sleep(110);
 
             // One step from p0 with p0 at field point (fx, fz) and obstacles at the (x, z) offsets.
+            // A step lasts the time since the last one, at most 0.1 s.
             Func<float, float, float[], X.Vector3> step = (fx, fz, xz) =>
             {
+                Thread.Sleep(110);
                 fd.Position = new P.Vector3(p0.X - fx, 0, p0.Z - fz);
                 obs.RemoveRange(1, obs.Count - 1);
                 for (int i = 0; i < xz.Length; i += 2)
@@ -396,7 +402,13 @@ namespace CS.Rescue.Lib.Tests
             post.Dispose();
             Engine.Step(0.2);
             Assert.InRange(ir.Distance, 0.999f, 1.001f);
+            // A hit on the sensor's own material is skipped: full range, not the last reading.
             wall.Dispose();
+            SingleShapeEntity own = new SingleShapeEntity(new BoxShape(new BoxShapeProperties("SickLRF", 1, new P.Pose(), new P.Vector3(1, 0.2f, 0.1f))), new P.Vector3(0, 0, -1.05f));
+            Engine.Insert(own);
+            Engine.Step(0.2);
+            Assert.Equal(1.86f, ir.Distance);
+            own.Dispose();
             Engine.Step(0.2);
             Assert.Equal(1.86f, ir.Distance);
 
