@@ -9,6 +9,7 @@ using System.IO;
 using Microsoft.Xna.Framework.Graphics;
 using System.Drawing.Imaging;
 using System.Drawing;
+using System.Globalization;
 
 namespace CS.Rescue.Lib
 {
@@ -87,7 +88,8 @@ namespace CS.Rescue.Lib
         /// Spiral-style search for a free spot near pos. n = 0 tests pos itself. After that, each
         /// block of 25 steps is a 5 x 5 pattern scaled by level = n/25 + 1, with row and col
         /// multipliers -2..2, centred on pos. Example: n = 26 gives level 2, row 0, col 1, so the
-        /// offset is (-0.32, -0.16). There is no iteration cap: it loops until a spot passes every test.
+        /// offset is (-0.32, -0.16). When 6000 tries find no free spot in the start's zone status (a
+        /// small zone an opponent robot fills), it searches again from pos for the other status.
         /// </summary>
         private Vector3 FindNearestPoint(Vector4 pos, List<Vector3> oppoRob_pos, bool bInBasin)
         {
@@ -97,6 +99,7 @@ namespace CS.Rescue.Lib
             float gap = 0.08f;  //机器人移动距离 50mm，预留30mm
             while (true)
             {
+                if (n > 6000) { n = 0; bInBasin = !bInBasin; }
                 int level = n / 25 + 1;
                 int k = n % 25;
                 int row = k / 5;
@@ -111,7 +114,7 @@ namespace CS.Rescue.Lib
                 n++;
                 if (!InTheSpace(newx, newz, r)) continue;
                 // The candidate must match the start point's special-zone status, so a robot
-                // inside the zone stays inside and one outside stays outside.
+                // inside the zone stays inside and one outside stays outside, while such a spot is free.
                 bool bInBasinTemp = IsInSpecialZone(newx, newz);
                 if (bInBasin != bInBasinTemp) 
                     continue;
@@ -675,7 +678,7 @@ namespace CS.Rescue.Lib
         /// </summary>
         public void AddMapInfoByFile(string TBFile,GameAreaType type)
         {
-            Bitmap bmp = LoadBitmapUnlocked(TBFile);
+            using Bitmap bmp = LoadBitmapUnlocked(TBFile);
             int w = (int)(field_info.Dimension.X * 200 + 0.1);
             int h = (int)(field_info.Dimension.Y * 200 + 0.1);
             if ((bmp.Height != h) || (bmp.Width != w))
@@ -873,14 +876,14 @@ namespace CS.Rescue.Lib
             float dx = dimension.X / 2;
             float dy = dimension.Y / 2;
             float dz = dimension.Z / 2;
-            vertexs += "v " + (center.X + dx).ToString() + " " + (center.Y - dy).ToString() + " " + (center.Z - dz).ToString() + "\r\n";
-            vertexs += "v " + (center.X + dx).ToString() + " " + (center.Y - dy).ToString() + " " + (center.Z + dz).ToString() + "\r\n";
-            vertexs += "v " + (center.X - dx).ToString() + " " + (center.Y - dy).ToString() + " " + (center.Z + dz).ToString() + "\r\n";
-            vertexs += "v " + (center.X - dx).ToString() + " " + (center.Y - dy).ToString() + " " + (center.Z - dz).ToString() + "\r\n";
-            vertexs += "v " + (center.X + dx).ToString() + " " + (center.Y + dy).ToString() + " " + (center.Z - dz).ToString() + "\r\n";
-            vertexs += "v " + (center.X + dx).ToString() + " " + (center.Y + dy).ToString() + " " + (center.Z + dz).ToString() + "\r\n";
-            vertexs += "v " + (center.X - dx).ToString() + " " + (center.Y + dy).ToString() + " " + (center.Z + dz).ToString() + "\r\n";
-            vertexs += "v " + (center.X - dx).ToString() + " " + (center.Y + dy).ToString() + " " + (center.Z - dz).ToString() + "\r\n";
+            vertexs += "v " + (center.X + dx).ToString(CultureInfo.InvariantCulture) + " " + (center.Y - dy).ToString(CultureInfo.InvariantCulture) + " " + (center.Z - dz).ToString(CultureInfo.InvariantCulture) + "\r\n";
+            vertexs += "v " + (center.X + dx).ToString(CultureInfo.InvariantCulture) + " " + (center.Y - dy).ToString(CultureInfo.InvariantCulture) + " " + (center.Z + dz).ToString(CultureInfo.InvariantCulture) + "\r\n";
+            vertexs += "v " + (center.X - dx).ToString(CultureInfo.InvariantCulture) + " " + (center.Y - dy).ToString(CultureInfo.InvariantCulture) + " " + (center.Z + dz).ToString(CultureInfo.InvariantCulture) + "\r\n";
+            vertexs += "v " + (center.X - dx).ToString(CultureInfo.InvariantCulture) + " " + (center.Y - dy).ToString(CultureInfo.InvariantCulture) + " " + (center.Z - dz).ToString(CultureInfo.InvariantCulture) + "\r\n";
+            vertexs += "v " + (center.X + dx).ToString(CultureInfo.InvariantCulture) + " " + (center.Y + dy).ToString(CultureInfo.InvariantCulture) + " " + (center.Z - dz).ToString(CultureInfo.InvariantCulture) + "\r\n";
+            vertexs += "v " + (center.X + dx).ToString(CultureInfo.InvariantCulture) + " " + (center.Y + dy).ToString(CultureInfo.InvariantCulture) + " " + (center.Z + dz).ToString(CultureInfo.InvariantCulture) + "\r\n";
+            vertexs += "v " + (center.X - dx).ToString(CultureInfo.InvariantCulture) + " " + (center.Y + dy).ToString(CultureInfo.InvariantCulture) + " " + (center.Z + dz).ToString(CultureInfo.InvariantCulture) + "\r\n";
+            vertexs += "v " + (center.X - dx).ToString(CultureInfo.InvariantCulture) + " " + (center.Y + dy).ToString(CultureInfo.InvariantCulture) + " " + (center.Z - dz).ToString(CultureInfo.InvariantCulture) + "\r\n";
         }
         /// <summary>
         /// OBJ indices are 1-based and global. face_id counts vertices written so far, so it must

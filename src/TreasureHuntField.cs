@@ -439,9 +439,9 @@ namespace CS.Rescue.Lib
                     foreach (BoxInfo box_info in fi.all_Boxs)
                     {
                         PhysicalModel.Vector3 cur_scale = new PhysicalModel.Vector3(box_info.width, box_info.thickness + 0.002f, box_info.height);
-                        // Unlike the other builders, this one lifts the box by its full thickness,
-                        // so the box floats half a thickness above the floor.
-                        PhysicalModel.Vector3 cur_pose = new PhysicalModel.Vector3(box_info.cx, field_floor_thick + box_info.thickness, box_info.cz);
+                        // Like the other builders, this one lifts the box by half its thickness,
+                        // so the box rests on the floor.
+                        PhysicalModel.Vector3 cur_pose = new PhysicalModel.Vector3(box_info.cx, field_floor_thick + box_info.thickness / 2.0f, box_info.cz);
 
                         bs = new BoxShape(new BoxShapeProperties(
                                     //    /////////////mass:                massOfBox,

@@ -109,6 +109,12 @@ namespace CS.Rescue.Lib.Tests
                 Assert.False(new[] { GameAreaType.Obstacle, GameAreaType.ObjectBox, GameAreaType.Trap }.Any(t => fd.IsInArea(p.X, p.Z, 0.12f, t)));
                 Assert.Equal(fd.IsInSpecialZone(start.X, start.Z), fd.IsInSpecialZone(p.X, p.Z));
             }
+            // In the zone, the opponent over all of it: no free spot keeps the zone, so one outside it.
+            oppo = new Vector3(0, 0, -0.2f);
+            var search = System.Threading.Tasks.Task.Run(() => fd.FindNearestResetPoint(new Vector3(0.1f, 0, -0.1f), Vector3.Zero, new List<Vector3> { oppo }, true));
+            Assert.True(search.Wait(5000), "the search never ends");
+            p = search.Result;
+            Assert.True(Math.Abs(p.X) < 1.68f && Clear(oppo, p.X, p.Z) && !fd.IsInSpecialZone(p.X, p.Z) && !fd.IsInArea(p.X, p.Z, 0.12f, GameAreaType.Obstacle), p.ToString());
 
             // Placing: off the obstacle, clear of a robot on the first free spot; X over 100 untouched.
             oppo = new Vector3(0.36f, 0, -0.64f);
