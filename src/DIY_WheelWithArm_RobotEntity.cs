@@ -874,6 +874,7 @@ namespace CS.Rescue.Lib
         }
         public override void Dispose()
         {
+            if (dispatcher != null) dispatcher.Dispose();
             base.Dispose();
         }
         public override void Initialize(GraphicsDevice device, PhysicsEngine physicsEngine)

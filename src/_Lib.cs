@@ -791,7 +791,8 @@ namespace CS.Rescue.Lib
         /// <summary>
         /// If the robot is not already connected, it tries the stored port first. If that fails, it
         /// asks the user for a port and ID once. If that also fails, it records InitError and skips
-        /// base initialization, because the thrown exception is caught right here.
+        /// base initialization, because the thrown exception is caught right here. A robot that is
+        /// already connected is initialized at once; a failing base initialization sets InitError.
         /// </summary>
         public override void Initialize(GraphicsDevice device, PhysicsEngine physicsEngine)
         {
@@ -823,9 +824,11 @@ namespace CS.Rescue.Lib
                         throw new Exception();
                     }
                 }
+                else base.Initialize(device, physicsEngine);
             }
-            catch
+            catch (Exception Ex)
             {
+                if (string.IsNullOrEmpty(base.InitError)) base.InitError = Ex.ToString();
             }
         }
         #endregion

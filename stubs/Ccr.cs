@@ -149,8 +149,11 @@ namespace Microsoft.Ccr.Core
     /// <summary>
     /// The thread pool of the CCR; here handlers run on the posting thread, so it holds nothing.
     /// </summary>
-    public class Dispatcher
+    public class Dispatcher : IDisposable
     {
+        public void Dispose()
+        {
+        }
     }
 
     /// <summary>

@@ -153,6 +153,9 @@ namespace CS.Rescue.Lib.Tests
         public void J14_CommandFramesAreByteExact()
         {
             WheelBot_Real r1 = Robot("R1", Design());
+            // Connected before it is inserted, it is initialized all the same.
+            SimulationEngine.GlobalInstancePort.Insert(r1);
+            Assert.True(r1.HasBeenInitialized);
             // A motor-port pin (slot 14 - 13 = 1) makes the four-wheel frame a 'W' one.
             RE_Interface logo = Design();
             logo.Components.Find(c => c.Component == COMPONENT_ENUM.COM_WHEEL3).Pin1 = PIN_ENUM.PIN_PORT0_CH1;
