@@ -27,7 +27,7 @@ namespace CS.Rescue.Lib.Tests
         static SimulationEnginePort Engine { get { return SimulationEngine.GlobalInstancePort; } }
 
         [Fact]
-        public void J15_MusicCommandsReachMciInOrder()
+        public void MusicCommandsReachMciInOrder()
         {
             string log = Path.GetTempFileName();
             string song = Path.GetTempFileName();
@@ -61,7 +61,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J16_SpeakerSpeaksOnceWhilePlayingThenWaits()
+        public void SpeakerSpeaksOnceWhilePlayingThenWaits()
         {
             Engine.Clear();
             RE_Speaker speaker = new RE_Speaker();
@@ -126,7 +126,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J17_ScoreboardDrawsTheBoardIntoItsTexture()
+        public void ScoreboardDrawsTheBoardIntoItsTexture()
         {
             Engine.Clear();
             VisualEntity stand = new VisualEntity();
@@ -164,7 +164,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J17_ScoreBoardSpriteDrawsTheBoardIntoItsTexture()
+        public void ScoreBoardSpriteDrawsTheBoardIntoItsTexture()
         {
             Engine.Clear();
             VisualEntity stand = new VisualEntity();
@@ -185,7 +185,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J18_LedBlinksByColourAndShowsTeam()
+        public void LedBlinksByColourAndShowsTeam()
         {
             Engine.Clear();
             LED_Light led = new LED_Light(new SphereShape(new SphereShapeProperties(0.01f, new P.Pose(), 0.016f)), new P.Vector3());
@@ -215,7 +215,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J19_AgentStepsOnlyAlongFreeHeadings()
+        public void AgentStepsOnlyAlongFreeHeadings()
         {
             FieldDesigner fd = Scene.Field();
             List<VisualEntity> obs = new List<VisualEntity>();
@@ -261,7 +261,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J20_TimedObjectShowsHidesAndTellsBothAIs()
+        public void TimedObjectShowsHidesAndTellsBothAIs()
         {
             Engine.Clear();
             string ai = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libai.so");
@@ -269,7 +269,7 @@ namespace CS.Rescue.Lib.Tests
             for (int i = 0; i < 2; i++)
             {
                 robs[i] = new DIY_WheelWithArm_RobotEntity(new P.Vector3(i * 2 - 1, 0.02f, 0), Scene.Design());
-                robs[i].State.Name = "J20Robot" + i;
+                robs[i].State.Name = "Robot" + i;
                 Assert.True(robs[i].LoadAI(ai));
             }
             DIY_WheelWithArm_RobotEntity blue = robs[0], red = robs[1];
@@ -325,7 +325,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J21_GemTakesQueuedPoseOnNextFrame()
+        public void GemTakesQueuedPoseOnNextFrame()
         {
             Engine.Clear();
             RE_GEM gem = new RE_GEM(new P.Vector3(0.3f, 0.02f, 0.1f), GemType.Red, "Gem_Red.obj");
@@ -350,7 +350,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J22_HeldKeySendsThePresetView()
+        public void HeldKeySendsThePresetView()
         {
             Engine.Clear();
             ViewUpdateEntity view = new ViewUpdateEntity();
@@ -375,7 +375,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J23_IrReadsNearestOfThreeRaysOrFullRangeAndNotifiesItsPort()
+        public void IrReadsNearestOfThreeRaysOrFullRangeAndNotifiesItsPort()
         {
             Engine.Clear();
             VisualEntity holder = new VisualEntity();

@@ -21,7 +21,7 @@ namespace CS.Rescue.Lib.Tests
     public class FieldTests
     {
         [Fact]
-        public void J1_LayoutFillsFieldInfoAndZoneGrid()
+        public void LayoutFillsFieldInfoAndZoneGrid()
         {
             FieldDesigner fd = Scene.Field();
             FieldInfo fi = fd.field_info;
@@ -70,7 +70,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J2_MaskImagesSetFlippedZoneBits()
+        public void MaskImagesSetFlippedZoneBits()
         {
             InTemp(dir =>
             {
@@ -92,7 +92,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J3_ResetAndPlacingPointsObeyTheRules()
+        public void ResetAndPlacingPointsObeyTheRules()
         {
             FieldDesigner fd = Scene.Field();
             // Not in place: the nearest reset point (1, -0.7), free; heading 90 plus -180..179.
@@ -125,7 +125,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J3_Slip_SearchTakesTheNearerFreeSpot()
+        public void SearchTakesTheNearerFreeSpot()
         {
             // A corridor along X at z = 0 and a post just right of the start: the free spots in
             // reach are 0.16 m left and 0.24 m right; the nearer one wins.
@@ -137,7 +137,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J4_SuperGemsAvoidZonesAndEdges()
+        public void SuperGemsAvoidZonesAndEdges()
         {
             // Bands over the whole depth leave only x > 1.4 free: swamp, object box, trap (its
             // middle third), obstacle.
@@ -158,7 +158,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J5_SavedFieldInfoLoadsBackEqual()
+        public void SavedFieldInfoLoadsBackEqual()
         {
             FieldDesigner fd = Scene.Field();
             InTemp(dir =>
@@ -177,7 +177,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J6_MeshHasOneBoxPerMaterialGroup()
+        public void MeshHasOneBoxPerMaterialGroup()
         {
             FieldDesigner fd = Scene.Field();
             InTemp(dir =>
@@ -210,7 +210,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J7_FieldEntityBuildsItsBoxesAndPicture()
+        public void FieldEntityBuildsItsBoxesAndPicture()
         {
             FieldInfo fi = Scene.Field().field_info;
             var at = new Microsoft.Robotics.PhysicalModel.Vector3(0, 0, 0);

@@ -115,7 +115,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J14_RealRobotPlaysAndHearsItsRadioOverThePty()
+        public void RealRobotPlaysAndHearsItsRadioOverThePty()
         {
             SimulationEngine.GlobalInstancePort.Clear();
             WheelBot_Real robot = new WheelBot_Real("Bot", new ComPara { PortName = A }, "R1", Design());
@@ -123,8 +123,7 @@ namespace CS.Rescue.Lib.Tests
             Assert.True(robot.bConnected);
             Assert.Equal(1, Opened(A));
 
-            // Slip: the teammate info goes out in characters 9-10 (100 is "1T"); it reached the
-            // robot as 49 when the terminator overwrote character 10.
+            // The teammate info goes out in characters 9-10 (100 is "1T").
             robot.AI_TeammateInfo = 100;
             robot.Play();
             robot.SetSpeed(2, -3);
@@ -150,7 +149,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J14_CommandFramesAreByteExact()
+        public void CommandFramesAreByteExact()
         {
             WheelBot_Real r1 = Robot("R1", Design());
             // Connected before it is inserted, it is initialized all the same.
@@ -186,7 +185,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J14_PacketsApplyOnlyNewIdsAndRightLengths()
+        public void PacketsApplyOnlyNewIdsAndRightLengths()
         {
             WheelBot_Real r = new WheelBot_Real("Bot", new ComPara { PortName = A }, "R1", Design());
             int wait = 0;
@@ -210,7 +209,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J14_SevenSilentResendsEndCommunicating()
+        public void SevenSilentResendsEndCommunicating()
         {
             WheelBot_Real r = Robot("R1", Design());
             r.MyParsePacket("pa2x21T1f20".ToCharArray());

@@ -112,7 +112,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J8_DesignBuildsWheeledAndOmniRobots()
+        public void DesignBuildsWheeledAndOmniRobots()
         {
             FieldInfo fi = Field();
             Robot rob = Insert(At(SpotA), fi);
@@ -142,7 +142,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J9_StartRunsTheTeamAI()
+        public void StartRunsTheTeamAI()
         {
             FieldInfo fi = Field();
             Robot red = Insert(At(SpotA), fi, "Red");
@@ -189,7 +189,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J10_SensorsReadTheScene()
+        public void SensorsReadTheScene()
         {
             Robot rob = Insert(At(SpotA), Field());
             rob.Start();
@@ -219,7 +219,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J11_StopsWithLedGiveFindAndUnload()
+        public void StopsWithLedGiveFindAndUnload()
         {
             Robot rob = Insert(At(SpotB), Field());
             rob.Start();
@@ -248,7 +248,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J12_FrontCameraIsColourCodedBySavedRanges()
+        public void FrontCameraIsColourCodedBySavedRanges()
         {
             string file = Path.Combine(CSF.Get(CSFolder.Config), "Rescue", "Colors.xml");
             byte[] shipped = File.ReadAllBytes(file);
@@ -281,7 +281,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J13_AxleSpeedsRampToClampedTargets()
+        public void AxleSpeedsRampToClampedTargets()
         {
             FieldInfo fi = Field();
             Robot rob = Insert(At(SpotA), fi);
@@ -330,7 +330,7 @@ namespace CS.Rescue.Lib.Tests
         }
 
         [Fact]
-        public void J24_HelpersBuildShapesAndPosesFromDegrees()
+        public void HelpersBuildShapesAndPosesFromDegrees()
         {
             RE_Interface design = Scene.Design();
             Assert.Null(DIY_Helper.FindComponent(design, COMPONENT_ENUM.FRONT_WHEEL));
