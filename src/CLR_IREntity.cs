@@ -78,12 +78,12 @@ namespace CS.Rescue.Lib
             // properties set.
             base.Update(update);
 
-            RaycastProperties null_ray = RaycastProperties;
+            RaycastProperties savedProperties = RaycastProperties;
             // The properties are cleared for the second base update and put back straight after
             // it, so they are non-null again below.
             RaycastProperties = null;
             base.Update(update);
-            RaycastProperties = null_ray;
+            RaycastProperties = savedProperties;
 
             ElapsedSinceLastScan += (float)update.ElapsedTime;
             ApplicationTime = (float)update.ApplicationTime;

@@ -420,10 +420,10 @@ namespace CS.Rescue.Lib
                 this.State.PhysicsPrimitives.Add(_conveMeshShape);
 
                 
-                BoxShapeProperties chassisTailerProp = new BoxShapeProperties(1.0f,
+                BoxShapeProperties chassisTrailerProp = new BoxShapeProperties(1.0f,
                                                             new Pose(new Vector3(0.00f, 0.03f, -0.028f)),
                                                             new Vector3(0.06f, 0.03f, 0.04f));
-                BoxShape chassisTrailerShape = new BoxShape(chassisTailerProp);
+                BoxShape chassisTrailerShape = new BoxShape(chassisTrailerProp);
                 this.State.PhysicsPrimitives.Add(chassisTrailerShape);
 
             }
@@ -454,10 +454,10 @@ namespace CS.Rescue.Lib
                 _conveMeshShape.State.Name = "chassis";
 
                 
-                BoxShapeProperties chassisTailerProp = new BoxShapeProperties(1.0f,
+                BoxShapeProperties chassisTrailerProp = new BoxShapeProperties(1.0f,
                                                             new Pose(new Vector3(0.00f, 0.03f, 0.0f)),
                                                             new Vector3(0.02f, 0.01f, 0.02f));
-                BoxShape chassisTrailerShape = new BoxShape(chassisTailerProp);
+                BoxShape chassisTrailerShape = new BoxShape(chassisTrailerProp);
 
 
 
@@ -628,7 +628,7 @@ namespace CS.Rescue.Lib
 
                     // The 180, 90 and 270 degree mesh rotations below are applied only when
                     // _wheelMesh names an existing file path.
-                    bool existfiale = File.Exists(_wheelMesh);
+                    bool wheelMeshExists = File.Exists(_wheelMesh);
 
                     
 
@@ -646,7 +646,7 @@ namespace CS.Rescue.Lib
                     _rightWheel = new WheelEntity(wheelProperties);
                     _rightWheel.State.Name = State.Name + ":Right wheel";
                     _rightWheel.State.Assets.Mesh = _wheelMesh;
-                    if (existfiale)
+                    if (wheelMeshExists)
                         _rightWheel.MeshRotation = new Vector3(0, 180, 0);
                     _rightWheel.Parent = this;
 
@@ -669,7 +669,7 @@ namespace CS.Rescue.Lib
                     _frontWheel.State.Assets.Mesh = _wheelMesh;
                     _frontWheel.Parent = this;
                     // set mesh transformation in model
-                    if (existfiale)
+                    if (wheelMeshExists)
                         _frontWheel.MeshRotation = new Vector3(0f, 90, 0);
 
                 
@@ -687,7 +687,7 @@ namespace CS.Rescue.Lib
                     _backWheel.State.Name = State.Name + ":Back wheel";
                     _backWheel.State.Assets.Mesh = _wheelMesh;
                     _backWheel.Parent = this;
-                    if (existfiale)
+                    if (wheelMeshExists)
                         _backWheel.MeshRotation = new Vector3(0f, 270, 0);
                 }
 
@@ -1068,30 +1068,30 @@ namespace CS.Rescue.Lib
             // time_interval per frame. The target is speed * SpeedScaling, clamped to [-36, 36].
             // Example: axle speed 0, target 5, Acceleration 60, frame 0.05 s gives 0 + 3 = 3 this
             // frame, then 5 the next frame, where it is held at the target and never overshoots.
-            float val1 = speed * SpeedScaling;
-            float val2 = wheel.Wheel.AxleSpeed;
+            float targetSpeed = speed * SpeedScaling;
+            float axleSpeed = wheel.Wheel.AxleSpeed;
 
             // Clamping happens after SpeedScaling is applied, so the limit is on the final axle
             // speed, not on the requested speed.
-            val1 = ValidateWheelVelocity(val1);
+            targetSpeed = ValidateWheelVelocity(targetSpeed);
 
             // When the target equals the current speed, this branch adds a step and then clamps it
             // back to the target, so the speed stays put.
-            if (val1 - val2 >= 0)
+            if (targetSpeed - axleSpeed >= 0)
             {
-                val2 = val2 + Acceleration * time_interval;
-                if (val2 > val1)
-                    val2 = val1;
+                axleSpeed = axleSpeed + Acceleration * time_interval;
+                if (axleSpeed > targetSpeed)
+                    axleSpeed = targetSpeed;
 
-                wheel.Wheel.AxleSpeed = val2;
+                wheel.Wheel.AxleSpeed = axleSpeed;
             }
             else
             {
-                val2 = val2 - Acceleration * time_interval;
-                if (val2 < val1)
-                    val2 = val1;
+                axleSpeed = axleSpeed - Acceleration * time_interval;
+                if (axleSpeed < targetSpeed)
+                    axleSpeed = targetSpeed;
 
-                wheel.Wheel.AxleSpeed = val2;
+                wheel.Wheel.AxleSpeed = axleSpeed;
             }
 
         }

@@ -670,10 +670,10 @@ namespace CS.Rescue.Lib
                                         {
                                             for (int i = 0; i < bmp.Length; i++)
                                             {
-                                                int ttt = bmp[i];
-                                                int r = (ttt & 0x00ff0000) >> 16;
-                                                int g = (ttt & 0x0000ff00) >> 8;
-                                                int b = (ttt & 0x000000ff);
+                                                int pixel = bmp[i];
+                                                int r = (pixel & 0x00ff0000) >> 16;
+                                                int g = (pixel & 0x0000ff00) >> 8;
+                                                int b = (pixel & 0x000000ff);
                                                 averageR += r;
                                                 averageG += g;
                                                 averageB += b;
@@ -1123,9 +1123,9 @@ namespace CS.Rescue.Lib
                 GetObjectsInPics();
             }
             // 0xf0 is 240. The array must hold 320 * 240 32-bit pixels.
-            BitmapData data2 = BMP.LockBits(new System.Drawing.Rectangle(0, 0, 320, 0xf0), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
-            System.Runtime.InteropServices.Marshal.Copy(FrontCamBMPData, 0, data2.Scan0, FrontCamBMPData.Length);
-            BMP.UnlockBits(data2);
+            BitmapData bmpData = BMP.LockBits(new System.Drawing.Rectangle(0, 0, 320, 0xf0), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+            System.Runtime.InteropServices.Marshal.Copy(FrontCamBMPData, 0, bmpData.Scan0, FrontCamBMPData.Length);
+            BMP.UnlockBits(bmpData);
             // A clone is published, so readers of FrontCamBMP keep a frame that BMP's next write
             // does not touch.
             this.FrontCamBMP = (Bitmap)BMP.Clone();
@@ -1186,29 +1186,29 @@ namespace CS.Rescue.Lib
         /// </summary>
         public void RGB2HSI(int b, int g, int r, ref int h, ref int s, ref int l)
         {
-            double R, G, B, src = 0, h2 = 0, K, H = 0, S, c, L, P, Q;
+            double R, G, B, max = 0, min = 0, delta, H = 0, S, deltaR, L, deltaG, deltaB;
             R = (double)(r / 255.0);
             G = (double)(g / 255.0);
             B = (double)(b / 255.0);
-            if (r >= g && r >= b) src = R; else if (g >= r && g >= b) src = G; else if (b >= r && b >= g) src = B;
-            if (r <= g && r <= b) h2 = R; else if (g <= r && g <= b) h2 = G; else if (b <= r && b <= g) h2 = B;
-            K = src - h2;
-            L = (src + h2) / 2;
-            if (K == 0)
+            if (r >= g && r >= b) max = R; else if (g >= r && g >= b) max = G; else if (b >= r && b >= g) max = B;
+            if (r <= g && r <= b) min = R; else if (g <= r && g <= b) min = G; else if (b <= r && b <= g) min = B;
+            delta = max - min;
+            L = (max + min) / 2;
+            if (delta == 0)
             {
                 H = 0;
                 S = 0;
             }
             else
             {
-                S = (L < 0.5) ? K / (src + h2) : K / (2 - src - h2);
-                c = (((src - R) / 6.0 + (K / 2.0)) / K);
-                P = (((src - G) / 6.0 + (K / 2.0)) / K);
-                Q = (((src - B) / 6.0 + (K / 2.0)) / K);
+                S = (L < 0.5) ? delta / (max + min) : delta / (2 - max - min);
+                deltaR = (((max - R) / 6.0 + (delta / 2.0)) / delta);
+                deltaG = (((max - G) / 6.0 + (delta / 2.0)) / delta);
+                deltaB = (((max - B) / 6.0 + (delta / 2.0)) / delta);
 
-                if (R == src) H = (Q - P);
-                else if (G == src) H = 1.0 / 3 + c - Q;
-                else if (B == src) H = 2.0 / 3 + P - c;
+                if (R == max) H = (deltaB - deltaG);
+                else if (G == max) H = 1.0 / 3 + deltaR - deltaB;
+                else if (B == max) H = 2.0 / 3 + deltaG - deltaR;
 
                 // Hue wraps into [0, 1) before scaling.
                 if (H < 0) H += 1;
@@ -1291,12 +1291,12 @@ namespace CS.Rescue.Lib
             // many pixels.
             for (int i = 0; i < 76800; i++)
             {
-                int r = image[i];
+                int pixel = image[i];
                 // Top six bits of each channel. For 0x00FF8040: r1 = 63, g1 = 32, b1 = 16, index
                 // 63*4096 + 32*64 + 16 = 260112.
-                int r1 = (int)((r & 0x00ff0000) >> 18);
-                int g1 = (int)((r & 0x0000ff00) >> 10);
-                int b1 = (int)((r & 0x000000ff) >> 2);
+                int r1 = (int)((pixel & 0x00ff0000) >> 18);
+                int g1 = (int)((pixel & 0x0000ff00) >> 10);
+                int b1 = (int)((pixel & 0x000000ff) >> 2);
                 int idx = LookUpTable[(r1 << 12) + (g1 << 6) + b1];
                 c_img[i] = (byte)idx;
                 // Overwrites the camera pixels in place with the range's mean colour, or grey for

@@ -197,13 +197,13 @@ namespace CS.Rescue.Lib
             // X above 100 is treated as "not on the field" (e.g. the 1000 values elsewhere) and
             // returned untouched.
             if (pos.X > 100) return pos;
-            int echoNum = 0;
+            int tries = 0;
             while (true)
             {
-                echoNum++;
+                tries++;
                 // Gives up after 6000 tries and returns the original position, so this search
                 // always ends.
-                if(echoNum > 6000) return pos;
+                if(tries > 6000) return pos;
                 // Example: n = 10 gives level 2, k = 1, row 0, col 1, so the offset is (-0.24, 0).
                 int level = n / 9 + 1;
                 int k = n % 9;
@@ -307,21 +307,21 @@ namespace CS.Rescue.Lib
             // into all_Boxs for drawing only, not into the grid.
             foreach (BoxInfo biBlindArea in _All_BlindArea)
             {
-                float lineRadius = 0.002f;
-                float rx = ((float)biBlindArea.rect.Width) / 2 + lineRadius / 2;
-                float ry = ((float)biBlindArea.rect.Height) / 2 + lineRadius / 2;
-                float w = ((float)biBlindArea.rect.Width) + lineRadius;
+                float lineWidth = 0.002f;
+                float rx = ((float)biBlindArea.rect.Width) / 2 + lineWidth / 2;
+                float ry = ((float)biBlindArea.rect.Height) / 2 + lineWidth / 2;
+                float w = ((float)biBlindArea.rect.Width) + lineWidth;
                 float h = ((float)biBlindArea.rect.Height) ;
-                bi = new BoxInfo(biBlindArea.cx, biBlindArea.cz + ry, (float)(biBlindArea.rect.Width + 2 * lineRadius)
-                                        , lineRadius, 2 * one_level_thick, 0.6f, 0.6f, 0.6f);
+                bi = new BoxInfo(biBlindArea.cx, biBlindArea.cz + ry, (float)(biBlindArea.rect.Width + 2 * lineWidth)
+                                        , lineWidth, 2 * one_level_thick, 0.6f, 0.6f, 0.6f);
                 field_info.all_Boxs.Add(bi);
-                bi = new BoxInfo(biBlindArea.cx, biBlindArea.cz - ry, (float)(biBlindArea.rect.Width + 2 * lineRadius)
-                                        , lineRadius, 2 * one_level_thick, 0.6f, 0.6f, 0.6f);
+                bi = new BoxInfo(biBlindArea.cx, biBlindArea.cz - ry, (float)(biBlindArea.rect.Width + 2 * lineWidth)
+                                        , lineWidth, 2 * one_level_thick, 0.6f, 0.6f, 0.6f);
                 field_info.all_Boxs.Add(bi);
-                bi = new BoxInfo(biBlindArea.cx + rx, biBlindArea.cz, lineRadius
+                bi = new BoxInfo(biBlindArea.cx + rx, biBlindArea.cz, lineWidth
                                         , biBlindArea.rect.Height, 2 * one_level_thick, 0.6f, 0.6f, 0.6f);
                 field_info.all_Boxs.Add(bi);
-                bi = new BoxInfo(biBlindArea.cx - rx, biBlindArea.cz, lineRadius
+                bi = new BoxInfo(biBlindArea.cx - rx, biBlindArea.cz, lineWidth
                                         , biBlindArea.rect.Height, 2 * one_level_thick, 0.6f, 0.6f, 0.6f);
                 field_info.all_Boxs.Add(bi);
 
@@ -372,16 +372,16 @@ namespace CS.Rescue.Lib
         /// </summary>
         private  List<BoxInfo> AddObjectBox(CS.Rescue.Map.FieldObject fob)
         {
-            float right = 2 * one_level_thick;
+            float th = 2 * one_level_thick;
             float r = 1.2f;
             float g = 0.6f;
             float b = 0f;
             List<BoxInfo> all_boxs = new List<BoxInfo>();
             //物体世界盒图形显示
-            BoxInfo objectbox1 = new BoxInfo(fob.CX, fob.CY, fob.width, fob.height, right, r, g, b);
+            BoxInfo objectbox1 = new BoxInfo(fob.CX, fob.CY, fob.width, fob.height, th, r, g, b);
             objectbox1.fm = FieldMat.ObjectBox;  
             all_boxs.Add(objectbox1);   //物体盒子图案叠加
-            BoxInfo objectbox = new BoxInfo(fob.CX, fob.CY, fob.width , fob.height , right, r, g, b);
+            BoxInfo objectbox = new BoxInfo(fob.CX, fob.CY, fob.width , fob.height , th, r, g, b);
             objectbox.type = fob.ObjType;
             _all_ObjectBoxs.Add(objectbox);
             return all_boxs;
@@ -687,11 +687,11 @@ namespace CS.Rescue.Lib
                                 new System.Drawing.Rectangle( 0, 0, bmp.Width, bmp.Height ),
                                 System.Drawing.Imaging.ImageLockMode.ReadOnly, bmp.PixelFormat );
             // Bytes per pixel: 3 for 24bpp, otherwise 4 is assumed.
-            int mod = ( bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format24bppRgb ) ? 3 : 4;
+            int bytesPerPixel = ( bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format24bppRgb ) ? 3 : 4;
             unsafe  //地图上扫描
             {   
                 byte* _src = (byte*)data.Scan0.ToPointer();
-                int A = 0;
+                int srcIndex = 0;
                 // The image is flipped on both axes into the grid. Example for w = 720: offx =
                 // 720, so pixel x = 0 lands on cell 720 and x = 719 on cell 1.
                 int offx = _center_offx + w / 2 - 1;   
@@ -701,13 +701,13 @@ namespace CS.Rescue.Lib
                 {
                     for (int x = 0; x < w; x++)
                     {
-                        if (_src[A] < 128)
+                        if (_src[srcIndex] < 128)
                         {
                             xx = offx - x;
                             yy = offy - y;
                            _MapInfo[xx, yy] = (byte)(_MapInfo[xx, yy] | (byte)type);        //添加类型
                         }
-                        A += mod;
+                        srcIndex += bytesPerPixel;
                     }
                 }
             }
@@ -815,11 +815,11 @@ namespace CS.Rescue.Lib
                 lst.Add(getMapPt(pt.X - offset, pt.Y));
                 lst.Add(getMapPt(pt.X, pt.Y + offset));
                 lst.Add(getMapPt(pt.X, pt.Y - offset));
-                int half_offset = (int)(offset * 0.717);
-                lst.Add(getMapPt(pt.X + half_offset, pt.Y + half_offset));
-                lst.Add(getMapPt(pt.X - half_offset, pt.Y + half_offset));
-                lst.Add(getMapPt(pt.X + half_offset, pt.Y - half_offset));
-                lst.Add(getMapPt(pt.X - half_offset, pt.Y - half_offset));
+                int diag_offset = (int)(offset * 0.717);
+                lst.Add(getMapPt(pt.X + diag_offset, pt.Y + diag_offset));
+                lst.Add(getMapPt(pt.X - diag_offset, pt.Y + diag_offset));
+                lst.Add(getMapPt(pt.X + diag_offset, pt.Y - diag_offset));
+                lst.Add(getMapPt(pt.X - diag_offset, pt.Y - diag_offset));
             }
             return lst;
         }

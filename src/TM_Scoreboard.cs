@@ -630,7 +630,7 @@ namespace CS.Rescue.Lib
         {
             // On this layout each level shows one gem slot, so at most one empty circle is drawn
             // per row.
-            int levelA = 1;
+            int max_gems = 1;
             
             Bitmap b = CS.Rescue.Lib.Properties.Resources.ScoreBoardPNG;
             if (null == b) return;
@@ -667,7 +667,7 @@ namespace CS.Rescue.Lib
             }
             // Loop bounds use the backing fields while the draw loops use the properties; both
             // refer to the same list.
-            for (int i = _BlueA_FoundGems.Count; i < levelA; i++)
+            for (int i = _BlueA_FoundGems.Count; i < max_gems; i++)
             {
                 gg.DrawString("○", ff, Brushes.Gray, new Rectangle(106 + i * 28, 136, 40, 80), sf);
             }
@@ -683,7 +683,7 @@ namespace CS.Rescue.Lib
             {
                 gg.DrawString("●", ff, GetBrushB(BlueB_FoundGems[i]), new Rectangle(106 + i * 28, 166, 40, 80), sf);
             }
-            for (int i = _BlueB_FoundGems.Count; i < levelA; i++)
+            for (int i = _BlueB_FoundGems.Count; i < max_gems; i++)
             {
                 gg.DrawString("○", ff, Brushes.Gray, new Rectangle(106 + i * 28, 166, 40, 80), sf);
             }
@@ -710,7 +710,7 @@ namespace CS.Rescue.Lib
             {
                 gg.DrawString("●", ff, GetBrush(RedA_FoundGems[i]), new Rectangle(818 + i * 28, 136, 40, 80), sf);
             }
-            for (int i = RedA_FoundGems.Count; i < levelA; i++)
+            for (int i = RedA_FoundGems.Count; i < max_gems; i++)
             {
                 gg.DrawString("○", ff, Brushes.Gray, new Rectangle(818 + i * 28, 136, 40, 80), sf);
             }
@@ -726,7 +726,7 @@ namespace CS.Rescue.Lib
             {
                 gg.DrawString("●", ff, GetBrushB(RedB_FoundGems[i]), new Rectangle(818 + i * 28, 166, 40, 80), sf);
             }
-            for (int i = RedB_FoundGems.Count; i < levelA; i++)
+            for (int i = RedB_FoundGems.Count; i < max_gems; i++)
             {
                 gg.DrawString("○", ff, Brushes.Gray, new Rectangle(818 + i * 28, 166, 40, 80), sf);
             }
