@@ -98,7 +98,7 @@ namespace CS.Rescue.Lib
 
                 // The box shape has to be in the physics primitives before the physics entity is
                 // created from them.
-                State.PhysicsPrimitives.Add((W.Shape)_laserBox);
+                State.PhysicsPrimitives.Add(_laserBox);
 
                 base.Initialize(device, physicsEngine);
                 CreateAndInsertPhysicsEntity(physicsEngine);

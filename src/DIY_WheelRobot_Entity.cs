@@ -650,8 +650,7 @@ namespace CS.Rescue.Lib
                         _rightWheel.MeshRotation = new Vector3(0, 180, 0);
                     _rightWheel.Parent = this;
 
-                    Quaternion rot = new Quaternion();
-                    rot = Quaternion.FromAxisAngle(0f, 1f, 0f, 1.57f);
+                    Quaternion rot = Quaternion.FromAxisAngle(0f, 1f, 0f, 1.57f);
 
 
                     // front physical description

@@ -83,13 +83,9 @@ namespace CS.Rescue.Lib
             CsL = _SensorValues[(int)(COMPONENT_ENUM.COLOR_SENSOR_1)];
             CsR = _SensorValues[(int)(COMPONENT_ENUM.COLOR_SENSOR_2)];
             Rot = _SensorValues[(int)(COMPONENT_ENUM.COMPASS_SENSOR)];
-            float r = 0.025f;
-            if (_WheelRadius < 0.025) r = 0.025f;
-            else r = _WheelRadius;
-
             // AxleSpeed * 60 / 3.14159, so an axle speed of 1 gives about 19.1.
-            RotSpL = ((Microsoft.Robotics.Simulation.Physics.WheelShape)LeftWheel.Wheel).WheelState.AxleSpeed * 60 / 3.14159f;
-            RotSpR = ((Microsoft.Robotics.Simulation.Physics.WheelShape)RightWheel.Wheel).WheelState.AxleSpeed * 60 / 3.14159f;
+            RotSpL = LeftWheel.Wheel.WheelState.AxleSpeed * 60 / 3.14159f;
+            RotSpR = RightWheel.Wheel.WheelState.AxleSpeed * 60 / 3.14159f;
         }
         #endregion
 
@@ -841,7 +837,7 @@ namespace CS.Rescue.Lib
                     Frame_Total++;
                     if (Frame_Total == 300)
                     {
-                        Frame_PerSec = (float)200 / (float)((System.DateTime.Now - Frame_StartTime).TotalSeconds);
+                        Frame_PerSec = 200f / (float)((System.DateTime.Now - Frame_StartTime).TotalSeconds);
                         if (Frame_PerSec < 10)
                             System.Windows.Forms.MessageBox.Show("Your PC's average frame rate is  " + Frame_PerSec +
                                 " fr/sec.\r\nThe simulator perferomance may be affected if frame rate is below 10.\r\nThe FPS can also " +
@@ -894,8 +890,7 @@ namespace CS.Rescue.Lib
         private void InitialBase(Vector3 initialPos)
         {
             RE_Component Com = DIY_Helper.FindComponent(_re_interface, COMPONENT_ENUM.CHASSIS);
-            LinkerDesign link = Com.Linker;
-            MASS = link.Mass;
+            MASS = Com.Linker.Mass;
             State.Name = Com.Component.ToString();
             State.MassDensity.Mass = MASS;
             State.Pose.Position = initialPos;
@@ -1187,9 +1182,9 @@ namespace CS.Rescue.Lib
         public void RGB2HSI(int b, int g, int r, ref int h, ref int s, ref int l)
         {
             double R, G, B, max = 0, min = 0, delta, H = 0, S, deltaR, L, deltaG, deltaB;
-            R = (double)(r / 255.0);
-            G = (double)(g / 255.0);
-            B = (double)(b / 255.0);
+            R = r / 255.0;
+            G = g / 255.0;
+            B = b / 255.0;
             if (r >= g && r >= b) max = R; else if (g >= r && g >= b) max = G; else if (b >= r && b >= g) max = B;
             if (r <= g && r <= b) min = R; else if (g <= r && g <= b) min = G; else if (b <= r && b <= g) min = B;
             delta = max - min;
@@ -1294,9 +1289,9 @@ namespace CS.Rescue.Lib
                 int pixel = image[i];
                 // Top six bits of each channel. For 0x00FF8040: r1 = 63, g1 = 32, b1 = 16, index
                 // 63*4096 + 32*64 + 16 = 260112.
-                int r1 = (int)((pixel & 0x00ff0000) >> 18);
-                int g1 = (int)((pixel & 0x0000ff00) >> 10);
-                int b1 = (int)((pixel & 0x000000ff) >> 2);
+                int r1 = (pixel & 0x00ff0000) >> 18;
+                int g1 = (pixel & 0x0000ff00) >> 10;
+                int b1 = (pixel & 0x000000ff) >> 2;
                 int idx = LookUpTable[(r1 << 12) + (g1 << 6) + b1];
                 c_img[i] = (byte)idx;
                 // Overwrites the camera pixels in place with the range's mean colour, or grey for

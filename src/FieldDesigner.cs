@@ -308,14 +308,12 @@ namespace CS.Rescue.Lib
             foreach (BoxInfo biBlindArea in _All_BlindArea)
             {
                 float lineWidth = 0.002f;
-                float rx = ((float)biBlindArea.rect.Width) / 2 + lineWidth / 2;
-                float ry = ((float)biBlindArea.rect.Height) / 2 + lineWidth / 2;
-                float w = ((float)biBlindArea.rect.Width) + lineWidth;
-                float h = ((float)biBlindArea.rect.Height) ;
-                bi = new BoxInfo(biBlindArea.cx, biBlindArea.cz + ry, (float)(biBlindArea.rect.Width + 2 * lineWidth)
+                float rx = biBlindArea.rect.Width / 2 + lineWidth / 2;
+                float ry = biBlindArea.rect.Height / 2 + lineWidth / 2;
+                bi = new BoxInfo(biBlindArea.cx, biBlindArea.cz + ry, biBlindArea.rect.Width + 2 * lineWidth
                                         , lineWidth, 2 * one_level_thick, 0.6f, 0.6f, 0.6f);
                 field_info.all_Boxs.Add(bi);
-                bi = new BoxInfo(biBlindArea.cx, biBlindArea.cz - ry, (float)(biBlindArea.rect.Width + 2 * lineWidth)
+                bi = new BoxInfo(biBlindArea.cx, biBlindArea.cz - ry, biBlindArea.rect.Width + 2 * lineWidth
                                         , lineWidth, 2 * one_level_thick, 0.6f, 0.6f, 0.6f);
                 field_info.all_Boxs.Add(bi);
                 bi = new BoxInfo(biBlindArea.cx + rx, biBlindArea.cz, lineWidth
@@ -859,9 +857,9 @@ namespace CS.Rescue.Lib
         public bool IsInArea(float cx, float cy, float Gap, GameAreaType type)
         {
             List<System.Drawing.Point> pts = GetMapPts(cx, cy, Gap);
-            foreach (System.Drawing.PointF pt in pts)
+            foreach (System.Drawing.Point pt in pts)
             { 
-                if ((_MapInfo[(int)pt.X , (int)pt.Y] & ((int)type)) > 0)
+                if ((_MapInfo[pt.X , pt.Y] & ((int)type)) > 0)
                     return true;
             }
             return false;

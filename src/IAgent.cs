@@ -78,7 +78,6 @@ namespace CS.Rescue.Lib
                     // 0.6; from 0.5 m outward it is clamped back to 1 below.
                     if (speedRatio > (dist1) * 2)
                         speedRatio = (dist1) * 2;
-                    float minDist = dist1;
                     // Closer than 0.22 m, that heading is refused outright.
                     if (dist1 < 0.22)
                         movDir[dir] = false;
@@ -161,7 +160,6 @@ namespace CS.Rescue.Lib
             : base(new Microsoft.Robotics.PhysicalModel.Vector3(), ObjFile, null)
         {
             MeshRotation = new Microsoft.Robotics.PhysicalModel.Vector3(0, 180.0f, 0);
-            Microsoft.Xna.Framework.Vector3 originPos = new Microsoft.Xna.Framework.Vector3(0, 0, 0);
             field = fd;
             this._Obstacles = Obs;
             // The start points are shifted by the field position.

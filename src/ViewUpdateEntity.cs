@@ -34,7 +34,6 @@ namespace CS.Rescue.Lib
         {
 
             CameraView view = new CameraView();
-            Microsoft.Xna.Framework.Vector3 EyePosition = new Microsoft.Xna.Framework.Vector3(0, 0, 0);
             if (FieldID == 1)
             {
                 if (Category == 1)
