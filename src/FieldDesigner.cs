@@ -535,27 +535,27 @@ namespace CS.Rescue.Lib
         {
             foreach (BoxInfo bi in _all_Obstacles)
             {
-                AddBox_toMapInfo(bi, 0x02);
+                AddBox_toMapInfo(bi, (byte)GameAreaType.Obstacle);
             }
             foreach (BoxInfo bi in _all_ObjectBoxs)
             {
-                AddBox_toMapInfo(bi , 0x01); 
+                AddBox_toMapInfo(bi, (byte)GameAreaType.ObjectBox); 
             } 
             foreach (BoxInfo bi in _All_SwampLand)
             {
-                AddBox_toMapInfo(bi, 0x10);
+                AddBox_toMapInfo(bi, (byte)GameAreaType.SwampLand);
             }
             foreach (BoxInfo bi in _all_Traps)
             {
-                AddBox_toMapInfo(bi, 0x04);
+                AddBox_toMapInfo(bi, (byte)GameAreaType.Trap);
             }
             foreach (BoxInfo bi in _All_BlindArea)
             {
-                AddBox_toMapInfo(bi, 0x20);
+                AddBox_toMapInfo(bi, (byte)GameAreaType.BlindArea);
             }
             foreach (BoxInfo bi in _all_SpecialZones)
             {
-                AddBox_toMapInfo(bi, 0x08);
+                AddBox_toMapInfo(bi, (byte)GameAreaType.SpecialZone);
             }
         }
         #endregion

@@ -112,7 +112,7 @@ namespace CS.Rescue.Lib
                         byte GateType = field.GetPointType(x1, z1);
                         // A sample is blocked if its point type has bit 1, 2 or 4 set, or if it
                         // lies outside the limits.
-                        inRange = (GateType & 4) == 0 && (GateType & 2) == 0 && (GateType & 1) == 0;
+                        inRange = (GateType & (int)GameAreaType.Trap) == 0 && (GateType & (int)GameAreaType.Obstacle) == 0 && (GateType & (int)GameAreaType.ObjectBox) == 0;
                     }
                     // A blocked sample clears the headings whose side of the grid contains it, in
                     // a band of about ±2 cells around that heading's axis.

@@ -236,7 +236,7 @@ namespace CS.Rescue.Lib
                     if (comp.Component == COMPONENT_ENUM.COM_WHEEL0)
                     {
                         if ((int)comp.Pin1 >= (int)PIN_ENUM.PIN_PORT0_CH0 && (int)comp.Pin1 <= (int)PIN_ENUM.PIN_LZ_J4)
-                            _WheelID_1 = (int)comp.Pin1 - 13;
+                            _WheelID_1 = (int)comp.Pin1 - (int)PIN_ENUM.PIN_PORT0_CH0;
                         // For J-pins, the slot is the pin's offset from PIN_J1P1. When Pin2 lies
                         // above PIN_J1P1 within J4P2, the offset is halved, so an offset of 4
                         // becomes slot 2.
@@ -250,7 +250,7 @@ namespace CS.Rescue.Lib
                     if (comp.Component == COMPONENT_ENUM.COM_WHEEL1)
                     {
                         if ((int)comp.Pin1 >= (int)PIN_ENUM.PIN_PORT0_CH0 && (int)comp.Pin1 <= (int)PIN_ENUM.PIN_LZ_J4)
-                            _WheelID_2 = (int)comp.Pin1 - 13;
+                            _WheelID_2 = (int)comp.Pin1 - (int)PIN_ENUM.PIN_PORT0_CH0;
                         if ((int)comp.Pin1 >= (int)PIN_ENUM.PIN_J1P1 && (int)comp.Pin1 < (int)PIN_ENUM.PIN_J4P2)
                         {
                             _WheelID_2 = (int)comp.Pin1 - (int)PIN_ENUM.PIN_J1P1;
@@ -262,7 +262,7 @@ namespace CS.Rescue.Lib
                     if (comp.Component == COMPONENT_ENUM.COM_WHEEL2)
                     {
                         if ((int)comp.Pin1 >= (int)PIN_ENUM.PIN_PORT0_CH0 && (int)comp.Pin1 <= (int)PIN_ENUM.PIN_LZ_J4)
-                            _WheelID_3 = (int)comp.Pin1 - 13;
+                            _WheelID_3 = (int)comp.Pin1 - (int)PIN_ENUM.PIN_PORT0_CH0;
                         if ((int)comp.Pin1 >= (int)PIN_ENUM.PIN_J1P1 && (int)comp.Pin1 < (int)PIN_ENUM.PIN_J4P2)
                         {
                             _WheelID_3 = (int)comp.Pin1 - (int)PIN_ENUM.PIN_J1P1;
@@ -273,7 +273,7 @@ namespace CS.Rescue.Lib
                     if (comp.Component == COMPONENT_ENUM.COM_WHEEL3)
                     {
                         if ((int)comp.Pin1 >= (int)PIN_ENUM.PIN_PORT0_CH0 && (int)comp.Pin1 <= (int)PIN_ENUM.PIN_LZ_J4)
-                            _WheelID_4 = (int)comp.Pin1 - 13;
+                            _WheelID_4 = (int)comp.Pin1 - (int)PIN_ENUM.PIN_PORT0_CH0;
                         if ((int)comp.Pin1 >= (int)PIN_ENUM.PIN_J1P1 && (int)comp.Pin1 < (int)PIN_ENUM.PIN_J4P2)
                         {
                             _WheelID_4 = (int)comp.Pin1 - (int)PIN_ENUM.PIN_J1P1;
