@@ -20,7 +20,7 @@ namespace CS.Rescue.Lib
     /// 1. This class is [DataContract] per the guidelines outlined in this SDK.
     /// 2. It derives from [TriangleMeshEnvironmentEntity], which derives from [EnvironmentEntity].
     /// 3. The surface editor is specified with the [Editor] method as in [CubeEntity].
-    /// 4. This class added properties that would appear in the MSDS runtime. Notice the additional [DataMemeber].
+    /// 4. This class added properties that would appear in the MSDS runtime. Notice the additional [DataMember].
     /// 5. We extend the Initialize and Update methods found in [TriangleMeshEnvironmentEntity].
     /// </summary>
     [DataContract]
